@@ -1,0 +1,16 @@
+namespace SolroZo.Outlook.UI.CustomControls
+{
+	/// <summary>
+	/// The numeric values are explicit, so persisted or compared integers keep their meaning if
+	/// members are reordered.
+	/// </summary>
+	public enum TreeViewSelectionMode
+	{
+		SingleSelect = 0,
+		MultiSelect = 1,
+		MultiSelectSameRootBranch = 2,
+		MultiSelectSameLevel = 3,
+		MultiSelectSameLevelAndRootBranch = 4,
+		MultiSelectSameParent = 5,
+	}
+}

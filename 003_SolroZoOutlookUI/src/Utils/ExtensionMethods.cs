@@ -1,0 +1,33 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace SolroZo.Outlook.UI.Utils
+{
+	public static class ExtensionMethods
+	{
+		public static void UpdateFont(this Font font, float dpiX)
+		{
+			// The size is 11 scaled by 72/dpiX, for example 11*72/96 = 8.25 at 96 DPI.
+			font = new Font(font.Name, 11*(float)72/dpiX, font.Style, font.Unit, font.GdiCharSet, font.GdiVerticalFont);
+		}
+
+		/// <summary>
+		/// Walks nested ContainerControls depth-first. Plain child controls are skipped.
+		/// </summary>
+		public static void UpdateContainers(this ContainerControl containerControl)
+		{
+			foreach (var control in containerControl.Controls)
+			{
+				// Skipping the container itself keeps the recursion from starting again on the
+				// same control.
+				if (control is ContainerControl && control != containerControl)
+				{
+					ContainerControl contCtrl = control as ContainerControl;
+					UpdateFont(contCtrl.Font, containerControl.CreateGraphics().DpiX);
+
+					UpdateContainers(contCtrl);
+				}
+			}
+		}
+	}
+}
