@@ -1,10 +1,10 @@
 using System;
 using SolroZo.Common;
 using SolroZo.Common.Abstractions;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.AddIn.COMWrappers
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     /// <summary>
     /// Wraps a folder's Items collection so it is released through COMReleaser when disposed. Items
     /// fetched with Get that are returned to the caller are not released here.

@@ -1,10 +1,10 @@
 using System;
 using SolroZo.Common;
 using SolroZo.Common.Abstractions;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.AddIn.COMWrappers
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     /// <summary>
     /// Wraps one store and lazily caches its root folder and top-level folders. All three are
     /// released on dispose, folders first, then root, then store.

@@ -1,10 +1,10 @@
 using System;
 using SolroZo.Common;
 using SolroZo.Common.Abstractions;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.AddIn.COMWrappers
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     /// <summary>
     /// Holds the session and its Stores collection for store enumeration. Both are released on
     /// dispose, stores before session.

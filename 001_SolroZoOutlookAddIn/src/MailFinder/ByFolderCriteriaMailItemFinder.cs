@@ -2,10 +2,10 @@ using System;
 using SolroZo.Common.Abstractions;
 using SolroZo.Common.ApplicationSettings;
 using SolroZo.Outlook.AddIn.COMWrappers;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.AddIn.MailFinder
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     public partial class ByFolderCriteriaMailItemFinder : MailItemFinderBase, IMailItemFinder
     {
         readonly Outlook.Application _comApplication;

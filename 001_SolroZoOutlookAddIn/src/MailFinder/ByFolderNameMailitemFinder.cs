@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using SolroZo.Common.Abstractions;
 using SolroZo.Common.ApplicationSettings;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.AddIn.MailFinder
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     public class ByFolderNameMailitemFinder : ByFolderCriteriaMailItemFinder
     {
         /// <summary>

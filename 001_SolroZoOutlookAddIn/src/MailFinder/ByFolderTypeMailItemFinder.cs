@@ -2,10 +2,10 @@ using System;
 using SolroZo.Common;
 using SolroZo.Common.Abstractions;
 using SolroZo.Common.ApplicationSettings;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.AddIn.MailFinder
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     public class ByFolderTypeMailItemFinder : MailItemFinderBase, IMailItemFinder
     {
         readonly Outlook.Application _comApplication;

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using SolroZo.Common;
 using SolroZo.Common.Abstractions;
 using SolroZo.Common.ApplicationSettings;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.AddIn.MailFinder
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     /// <summary>
     /// Builds finders lazily. No search runs until WhenMailMatches is called on the returned
     /// action.

@@ -1,11 +1,11 @@
 using SolroZo.Common;
 using SolroZo.Common.Abstractions;
 using SolroZo.Common.ApplicationSettings;
-using Outlook = Microsoft.Office.Interop.Outlook;
 using System;
 
 namespace SolroZo.Outlook.AddIn.MailFinder
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     /// <summary>
     /// Shared search logic: walks a folder tree depth first and scans only the newest items of each
     /// folder, stopping at the first match.

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using SolroZo.Common;
 using SolroZo.Common.Abstractions;
 using SolroZo.Outlook.AddIn.MailFinder;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.AddIn.Utils
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     public class DefaultDummyItemCleaner : IDummyItemCleaner
     {
         readonly ILogger _logger;

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.AddIn.Utils
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     /// <summary>
     /// Tracks mail items by COM identity and runs each item's cleaner when it is removed or when
     /// the store is disposed.

@@ -2,10 +2,10 @@ using System;
 using SolroZo.Common;
 using SolroZo.Common.Abstractions;
 using SolroZo.Common.ApplicationSettings;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.AddIn.Utils
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     public static class MailScanner
     {
         /// <summary>

@@ -1,9 +1,9 @@
 using SolroZo.Common;
-using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Collections.Generic;
 
 namespace SolroZo.Outlook.Service.Extensions
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     public static class MAPIFolderExtension
     {
         /// <summary>

@@ -1,10 +1,10 @@
 using SolroZo.Common.Abstractions;
 using System;
 using SolroZo.Common;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.Service.Extensions
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     public static class MailItemExtension
     {
 

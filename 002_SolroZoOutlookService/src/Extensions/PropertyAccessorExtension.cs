@@ -2,10 +2,10 @@ using SolroZo.Common;
 using SolroZo.Common.Abstractions;
 using System;
 using System.Runtime.InteropServices;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.Service.Extensions
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     public static class PropertyAccessorExtension
     {
         /// <summary>

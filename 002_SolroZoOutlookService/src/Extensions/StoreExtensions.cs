@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.Service.Extensions
 {
+    using Outlook = Microsoft.Office.Interop.Outlook;
     public static class StoreExtensions
     {
         static List<string> deprecatedStoreNames = new List<string>
