@@ -16,6 +16,7 @@ using System.Windows.Forms;
 using SolroZo.Common;
 using SolroZo.Common.Abstractions;
 using SolroZo.Common.ApplicationSettings;
+using AttachmentPolicy = SolroZo.Common.AttachmentPolicy;
 using SolroZo.Injection;
 using SolroZo.Model.Responses;
 using SolroZo.Outlook.AddIn.COMWrappers;
@@ -1069,7 +1070,7 @@ namespace SolroZo.Outlook.AddIn
 					case ServiceStatus.Success:
 						return true;
 
-					case ServiceStatus.AuthCodeRequired:
+					case ServiceStatus.AuthenticationCodeRequired:
 						Func<bool> authCodeCallback = () =>
 						{
 							using ( new MethodLogger(_logger, "Connecter.Login(2-phase authentication callback)") )
@@ -1141,7 +1142,7 @@ namespace SolroZo.Outlook.AddIn
 					 {
 						 try
 						 {
-							 if (reply.Status == ServiceStatus.AuthCodeRequired)
+							 if (reply.Status == ServiceStatus.AuthenticationCodeRequired)
 							 {
 								 Action authCallback = () =>
 								 {
@@ -1881,7 +1882,7 @@ namespace SolroZo.Outlook.AddIn
 				// cloud-only. Otherwise the stored NativeClipDisabled choice decides.
 				if (this._attachmentPolicyManager.ShowAttachmentNotice
 				    && this._attachmentPolicyManager.AttachmentPolicy !=
-				    AttachmentPolicy.AttachmentPolicyMode.CloudAttachOnly)
+				    AttachmentPolicy.AttachmentPolicyMode.AlwaysCloud)
 				{
 					using (var dialog = this._attachmentNoticeDialogFactory.Create())
 					{
@@ -1904,7 +1905,7 @@ namespace SolroZo.Outlook.AddIn
 							if (attach)
 								this._attachmentPolicyManager.AttachmentPolicy = AttachmentPolicy
 									.AttachmentPolicyMode
-									.CloudAttachOnly;
+									.AlwaysCloud;
 						}
 					}
 				}

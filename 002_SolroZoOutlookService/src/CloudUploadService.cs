@@ -4,7 +4,6 @@ using SolroZo.Common.AttachmentPolicy;
 using SolroZo.Common.PolicyManager;
 using IO = System.IO;
 using SolroZo.Outlook.Service.Responses;
-using SolroZo.Model.ShareSettings;
 
 namespace SolroZo.Outlook.Service
 {

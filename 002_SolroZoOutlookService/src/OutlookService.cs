@@ -1297,8 +1297,9 @@ namespace SolroZo.Outlook.Service
                 INodeRepresentation node = _nodeFactory.Create(
                                                 displayName: fileInfo.DisplayName,
                                                 referenceUri: fileInfo.ReferenceUri,
-                                                lastUpdate: fileInfo.LastModified,
+                                                lastModified: fileInfo.LastModified,
                                                 size: fileInfo.Size,
+                                                children: null,
                                                 type: NodeRepresentationType.File);
 
                 return node;
@@ -1719,7 +1720,7 @@ namespace SolroZo.Outlook.Service
                     ServiceReply response = this.AutoLogin();
 
                     if (response.Status != ServiceStatus.Success)
-                        return new ServiceReply<INodeRepresentation>(response.Status, response.Message);
+                        return new ServiceReply<INodeRepresentation>(response.Status, response.Message, null);
 
                     // Re-read because a successful login replaced the cached token.
                     currentToken = _distributedCache.Get<IToken>("Service_Token");
@@ -1748,7 +1749,7 @@ namespace SolroZo.Outlook.Service
                 {
                     ServiceReply loginReply = this.AutoLogin();
                     if (loginReply.Status != ServiceStatus.Success)
-                        return new ServiceReply<INodeRepresentation>(loginReply.Status, loginReply.Message);
+                        return new ServiceReply<INodeRepresentation>(loginReply.Status, loginReply.Message, null);
 
                     // Re-read because a successful login replaced the cached token.
                     currentToken = _distributedCache.Get<IToken>("Service_Token");

@@ -18,16 +18,16 @@ namespace SolroZo.Outlook.Service.Responses
             ServiceStatus status;
             switch (response.Status)
             {
-                case Status.Success:
+                case SolroZo.Model.Responses.Status.Success:
                     status = ServiceStatus.Success;
                     break;
-                case Status.Failure:
+                case SolroZo.Model.Responses.Status.Failure:
                     status = ServiceStatus.Failure;
                     break;
-                case Status.AuthenticationRequired:
+                case SolroZo.Model.Responses.Status.AuthenticationRequired:
                     status = ServiceStatus.AuthenticationRequired;
                     break;
-                case Status.AuthenticationCodeRequired:
+                case SolroZo.Model.Responses.Status.AuthenticationCodeRequired:
                     status = ServiceStatus.AuthenticationCodeRequired;
                     break;
                 // Any status not listed, including values added later, is reported as Success.
@@ -61,16 +61,16 @@ namespace SolroZo.Outlook.Service.Responses
             ServiceStatus status;
             switch (response.Status)
             {
-                case Status.Success:
+                case SolroZo.Model.Responses.Status.Success:
                     status = ServiceStatus.Success;
                     break;
-                case Status.Failure:
+                case SolroZo.Model.Responses.Status.Failure:
                     status = ServiceStatus.Failure;
                     break;
-                case Status.AuthenticationRequired:
+                case SolroZo.Model.Responses.Status.AuthenticationRequired:
                     status = ServiceStatus.AuthenticationRequired;
                     break;
-                case Status.AuthenticationCodeRequired:
+                case SolroZo.Model.Responses.Status.AuthenticationCodeRequired:
                     status = ServiceStatus.AuthenticationCodeRequired;
                     break;
                 default:

@@ -100,7 +100,7 @@ namespace SolroZo.Outlook.UI.Forms
                 }
             }
 
-            if (reply.Status == ServiceStatus.NotLogged)
+            if (reply.Status == ServiceStatus.AuthenticationRequired)
             {
                 MessageBox.Show("You are not logged in.", "Error", MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
@@ -114,7 +114,7 @@ namespace SolroZo.Outlook.UI.Forms
                 tvFolders.Nodes.Clear();
                 foreach (INodeRepresentation upnode in reply.Result.Children.List)
                 {
-                    if (upnode.Type == NodeRepresentationType.Directory)
+                    if (upnode.Type == NodeRepresentationType.Folder)
                     {
                         var node = CreateNode(upnode);
                         tvFolders.Nodes.Add(node);
@@ -206,7 +206,7 @@ namespace SolroZo.Outlook.UI.Forms
             var nodeData = args.Node.Tag as INodeRepresentation;
             // Root nodes, nodes without a URI, and folders already being fetched are skipped. This
             // avoids a duplicate request and a duplicate-key exception in Add.
-            if (nodeData != null && nodeData.ReferenceUri != null && nodeData.Type != NodeRepresentationType.Root &&
+            if (nodeData != null && nodeData.ReferenceUri != null && nodeData.Type != NodeRepresentationType.Cloud &&
                 !_inProgressNodes.ContainsKey(nodeData.ReferenceUri))
             {
                 _inProgressNodes.Add(nodeData.ReferenceUri, args.Node);
@@ -250,7 +250,7 @@ namespace SolroZo.Outlook.UI.Forms
             // The URI must have been registered by BeforeExpand; otherwise the indexer throws.
             TreeNode node = _inProgressNodes[uri];
 
-            if (reply.Status == ServiceStatus.NotLogged)
+            if (reply.Status == ServiceStatus.AuthenticationRequired)
             {
                 MessageBox.Show("You are not logged in.", "Error", MessageBoxButtons.OK,
                     MessageBoxIcon.Error);

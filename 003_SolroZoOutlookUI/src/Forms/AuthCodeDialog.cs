@@ -9,7 +9,6 @@ using SolroZo.DataLayer.Access.Anchor;
 using SolroZo.Outlook.Resources;
 using SolroZo.Outlook.Service;
 using SolroZo.Outlook.Service.Responses;
-using SolroZo.Outlook.UI.Extensions;
 using SolroZo.Outlook.UI.Interfaces;
 using SolroZo.Outlook.UI.Utils;
 
@@ -76,8 +75,8 @@ namespace SolroZo.Outlook.UI.Forms
                     DialogResult = DialogResult.OK;
                     Close();
                     break;
-                case ServiceStatus.UnableToValidateCode:
-                    MessageBox.Show(Resources.AuthCodeDialog_Cannot_Validate_Code, "Error");
+                case ServiceStatus.AuthenticationCodeRequired:
+                    MessageBox.Show(Resources.Resources.AuthCodeDialog_Cannot_Validate_Code, "Error");
 
                     // The field is cleared and focused so a new code can be typed at once.
                     // AcceptButton lets Enter resubmit it.

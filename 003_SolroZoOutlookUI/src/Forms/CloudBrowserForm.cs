@@ -164,7 +164,7 @@ namespace SolroZo.Outlook.UI.Forms
                 {
                     this.BeginInvoke(
                         new AccessTokenRefreshedHandler(this._outlookService_AccessTokenRefreshed),
-                        new object[] { args });
+                        new object[] { sender, args });
                     return;
                 }
             }
@@ -302,7 +302,7 @@ namespace SolroZo.Outlook.UI.Forms
             // reloaded on expand.
             var root = new NodeRepresentation
             {
-                Type = NodeRepresentationType.LocalFileSystemFolder,
+                Type = NodeRepresentationType.LocalFolder,
                 DisplayName = "This PC",
                 Children = new ChildrenRepresentation()
             };
@@ -314,7 +314,7 @@ namespace SolroZo.Outlook.UI.Forms
             {
                 var driveRep = new NodeRepresentation
                 {
-                    Type = NodeRepresentationType.LocalFileSystemFolder,
+                    Type = NodeRepresentationType.LocalFolder,
                     DisplayName = drive.Name,
                     Path = drive.RootDirectory.FullName,
                     Children = new ChildrenRepresentation()
@@ -691,8 +691,8 @@ namespace SolroZo.Outlook.UI.Forms
             var selectedItems = this.multiSelectTreeview.SelectedNodes
                 .ToTreeNodes()
                 .Select(n => new { node = n, tag = n.Tag as INodeRepresentation })
-                .Where(f => f.tag.Type == NodeRepresentationType.CloudFile ||
-                             f.tag.Type == NodeRepresentationType.CloudFolder || f.tag.Type == NodeRepresentationType.LocalFile)
+                .Where(f => f.tag.Type == NodeRepresentationType.File ||
+                             f.tag.Type == NodeRepresentationType.Folder || f.tag.Type == NodeRepresentationType.LocalFile)
                 .Select(f => f.tag);
             if (!includeInProgressNodes)
             {
@@ -719,7 +719,7 @@ namespace SolroZo.Outlook.UI.Forms
             Justification = "Invoked by UI")]
         private IEnumerable<INodeRepresentation> GetSelectedFiles(bool includeInProgressFiles)
         {
-            return this.GetSelectedNodes(includeInProgressFiles).Where(n => n.Type == NodeRepresentationType.CloudFile || n.Type == NodeRepresentationType.LocalFile);
+            return this.GetSelectedNodes(includeInProgressFiles).Where(n => n.Type == NodeRepresentationType.File || n.Type == NodeRepresentationType.LocalFile);
         }
 
 
@@ -774,7 +774,7 @@ namespace SolroZo.Outlook.UI.Forms
             bool mayAllowSelection = true;
             try
             {
-                if (reply.Status == ServiceStatus.AuthFail)
+                if (reply.Status == ServiceStatus.AuthenticationRequired)
                 {
                     if (this.AttemptLogin())
                     {
@@ -782,7 +782,7 @@ namespace SolroZo.Outlook.UI.Forms
                         mayAllowSelection = false;
                     }
                 }
-                else if (reply.Status == ServiceStatus.OK)
+                else if (reply.Status == ServiceStatus.Success)
                 {
                     // The whole tree is rebuilt: the local "This PC" root first, then the
                     // account's top-level children. The node sorter may reorder them.
@@ -849,12 +849,12 @@ namespace SolroZo.Outlook.UI.Forms
             // Any type not excluded here, including CloudFile, CloudFolder and LocalFile, keeps
             // its checkbox. A node without a representation tag loses it.
             return node.Tag is INodeRepresentation nr
-                   && nr.Type != NodeRepresentationType.Favorite
-                   && nr.Type != NodeRepresentationType.Shared
+                   && nr.Type != NodeRepresentationType.SyncWorkspace
+                   && nr.Type != NodeRepresentationType.ShareWorkspace
                    && nr.Type != NodeRepresentationType.Cloud
-                   && nr.Type != NodeRepresentationType.Root
-                   && nr.Type != NodeRepresentationType.Network
-                   && nr.Type != NodeRepresentationType.LocalFileSystemFolder;
+                   && nr.Type != NodeRepresentationType.Cloud
+                   && nr.Type != NodeRepresentationType.TeamShares
+                   && nr.Type != NodeRepresentationType.LocalFolder;
         }
 
         /// <summary>
@@ -921,7 +921,7 @@ namespace SolroZo.Outlook.UI.Forms
                                 {
                                     var folderNode = new NodeRepresentation()
                                     {
-                                        Type = NodeRepresentationType.LocalFileSystemFolder,
+                                        Type = NodeRepresentationType.LocalFolder,
                                         DisplayName = subDir.Name,
                                         Path = subDir.FullName,
                                         Children = new ChildrenRepresentation()
@@ -1041,7 +1041,7 @@ namespace SolroZo.Outlook.UI.Forms
             var mayAllowSelection = true;
             try
             {
-                if (reply.Status == ServiceStatus.AuthFail)
+                if (reply.Status == ServiceStatus.AuthenticationRequired)
                 {
                     if (this.AttemptLogin())
                     {
@@ -1049,7 +1049,7 @@ namespace SolroZo.Outlook.UI.Forms
                         mayAllowSelection = false;
                     }
                 }
-                else if (reply.Status == ServiceStatus.OK)
+                else if (reply.Status == ServiceStatus.Success)
                 {
                     this.UpdateNode(node, reply.Result);
                     node.Expand();
@@ -1143,7 +1143,7 @@ namespace SolroZo.Outlook.UI.Forms
                 {
                     // Root nodes are not refetched. A uri already waiting is skipped, so a second
                     // expand neither starts a duplicate request nor makes Dictionary.Add throw.
-                    if (reference.Type != NodeRepresentationType.Root && !this._inProgressNodes.ContainsKey(reference.ReferenceUri))
+                    if (reference.Type != NodeRepresentationType.Cloud && !this._inProgressNodes.ContainsKey(reference.ReferenceUri))
                     {
                         this._inProgressNodes.Add(reference.ReferenceUri, args.Node);
                         // Expanding passes refreshCache true, which clears the current children
@@ -1152,7 +1152,7 @@ namespace SolroZo.Outlook.UI.Forms
                         this.GetNodeRepresentation(args.Node, true);
                     }
                 }
-                else if (!string.IsNullOrEmpty(reference.Path) && reference.Type == NodeRepresentationType.LocalFileSystemFolder)
+                else if (!string.IsNullOrEmpty(reference.Path) && reference.Type == NodeRepresentationType.LocalFolder)
                 {
                     this.GetLocalFolderNodeRepresentation(args.Node);
                 }
@@ -1170,7 +1170,7 @@ namespace SolroZo.Outlook.UI.Forms
             var representation = args.Node.Tag as INodeRepresentation;
             // Double-click attaches only the files in the selection, including those still
             // loading. Unlike OK, selected folders are left out.
-            if (representation.Type == NodeRepresentationType.CloudFile || representation.Type == NodeRepresentationType.LocalFile)
+            if (representation.Type == NodeRepresentationType.File || representation.Type == NodeRepresentationType.LocalFile)
             {
                 foreach (var node in this.GetSelectedFiles(true))
                 {
@@ -1240,7 +1240,7 @@ namespace SolroZo.Outlook.UI.Forms
         private int GetNodeIconImageIndex(INodeRepresentation representation)
         {
             // Every non-file type, including Root and Shared, gets the folder icon.
-            if (representation.Type != NodeRepresentationType.CloudFile && representation.Type != NodeRepresentationType.LocalFile)
+            if (representation.Type != NodeRepresentationType.File && representation.Type != NodeRepresentationType.LocalFile)
             {
                 return FolderImageIndex;
             }

@@ -529,10 +529,10 @@ namespace SolroZo.Outlook.UI.Forms
             numMB.Value = _attachmentPolicyManager.AttachmentLimitInMB;
             switch (_loadedAttachmentPolicyMode)
             {
-                case AttachmentPolicyMode.Urls:
+                case AttachmentPolicyMode.AutomaticWhenLimitExceeded:
                     rbAutomatic.Checked = true;
                     break;
-                case AttachmentPolicyMode.Mixed:
+                case AttachmentPolicyMode.AlwaysCloud:
                     rbAlways.Checked = true;
                     break;
                 default:
@@ -786,9 +786,9 @@ namespace SolroZo.Outlook.UI.Forms
             // request a new token using the entered username/password.
             var messageReply = _outlookService.LoginToHost(host, username, password, null);
 
-            if ((messageReply.Status == ServiceStatus.NeedsAuthentication) || (messageReply.Status == ServiceStatus.Success))
+            if ((messageReply.Status == ServiceStatus.AuthenticationCodeRequired) || (messageReply.Status == ServiceStatus.Success))
             {
-                if (messageReply.Status == ServiceStatus.NeedsAuthentication)
+                if (messageReply.Status == ServiceStatus.AuthenticationCodeRequired)
                 {
                     // Arms reuse for the next attempt. If the code dialog is cancelled, a second
                     // OK within the timer window goes straight back to the dialog.
@@ -848,13 +848,13 @@ namespace SolroZo.Outlook.UI.Forms
 
         private AttachmentPolicyMode GetAttachmentPolicy()
         {
-            // Mapping must match LoadAttachmentPolicy: Automatic is Urls, Always is Mixed, and
-            // anything else, including None, is Advanced.
+            // Mapping must match LoadAttachmentPolicy: Automatic is AutomaticWhenLimitExceeded, Always is
+            // AlwaysCloud, and anything else, including NeverCloud, is Advanced.
             if (rbAutomatic.Checked)
-                return AttachmentPolicyMode.Urls;
+                return AttachmentPolicyMode.AutomaticWhenLimitExceeded;
             if (rbAlways.Checked)
-                return AttachmentPolicyMode.Mixed;
-            return AttachmentPolicyMode.None;
+                return AttachmentPolicyMode.AlwaysCloud;
+            return AttachmentPolicyMode.NeverCloud;
         }
 
         private int GetAttachmentPolicyLimit()
@@ -894,13 +894,13 @@ namespace SolroZo.Outlook.UI.Forms
             switch (reply.Status)
             {
                 case ServiceStatus.Success:
-                case ServiceStatus.NeedsAuthentication:
+                case ServiceStatus.AuthenticationCodeRequired:
                     MessageBox.Show("Connected successfully");
                     break;
                 case ServiceStatus.Failure:
                     MessageBox.Show(P.SettingsForm_ServiceStatus_Failure, P.ErrorMsgCaption);
                     break;
-                case ServiceStatus.InsufficientCredentials:
+                case ServiceStatus.AuthenticationRequired:
                     MessageBox.Show(P.SettingsForm_ServiceStatus_AuthenticationRequired, P.ErrorMsgCaption);
                     break;
                 default:

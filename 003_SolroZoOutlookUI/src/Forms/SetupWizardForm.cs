@@ -283,11 +283,11 @@ namespace SolroZo.Outlook.UI.Forms
             }
             else if (rbAlways.Checked)
             {
-                return AttachmentPolicyMode.Always;
+                return AttachmentPolicyMode.AlwaysCloud;
             }
             else
             {
-                return AttachmentPolicyMode.Advanced;
+                return AttachmentPolicyMode.NeverCloud;
             }
         }
 
