@@ -127,6 +127,23 @@ namespace Microsoft.Office.Interop.Outlook {
 			[param: MarshalAs(UnmanagedType.Interface)]
 			set;
 		}
+
+		string Name {
+			[return: MarshalAs(UnmanagedType.BStr)]
+			[DispId(12289)]
+			get;
+		}
+
+		/// <summary>
+		/// An OlMailRecipientType value (To, CC or BCC) held as an int.
+		/// </summary>
+		int Type {
+			[DispId(3093)]
+			get;
+			[DispId(3093)]
+			[param: In]
+			set;
+		}
 	}
 
 	[Guid("0006303B-0000-0000-C000-000000000046")]
@@ -145,6 +162,20 @@ namespace Microsoft.Office.Interop.Outlook {
 			[DispId(0)]
 			get;
 		}
+
+		/// <summary>
+		/// Adds a To recipient from a display name or an address. It stays unresolved until
+		/// ResolveAll runs.
+		/// </summary>
+		[DispId(111)]
+		[return: MarshalAs(UnmanagedType.Interface)]
+		Recipient Add([In, MarshalAs(UnmanagedType.BStr)] string Name);
+
+		/// <summary>
+		/// True when every recipient resolved to an address entry.
+		/// </summary>
+		[DispId(126)]
+		bool ResolveAll();
 	}
 
 	[Guid("00063007-0000-0000-C000-000000000046")]
@@ -171,6 +202,41 @@ namespace Microsoft.Office.Interop.Outlook {
 			[DispId(113)]
 			get;
 		}
+
+		/// <summary>
+		/// The file name without a path. DisplayName is the name shown in the mail and may differ.
+		/// </summary>
+		string FileName {
+			[return: MarshalAs(UnmanagedType.BStr)]
+			[DispId(14084)]
+			get;
+		}
+
+		string DisplayName {
+			[return: MarshalAs(UnmanagedType.BStr)]
+			[DispId(12289)]
+			get;
+		}
+
+		/// <summary>
+		/// In bytes.
+		/// </summary>
+		int Size {
+			[DispId(64489)]
+			get;
+		}
+
+		/// <summary>
+		/// Writes the attachment's content to the given full path, replacing an existing file.
+		/// </summary>
+		[DispId(104)]
+		void SaveAsFile([In, MarshalAs(UnmanagedType.BStr)] string Path);
+
+		/// <summary>
+		/// Removes the attachment from its item. Later attachments shift down by one.
+		/// </summary>
+		[DispId(105)]
+		void Delete();
 	}
 
 	[Guid("0006303C-0000-0000-C000-000000000046")]
@@ -276,6 +342,41 @@ namespace Microsoft.Office.Interop.Outlook {
 			[param: MarshalAs(UnmanagedType.Interface)]
 			set;
 		}
+
+		/// <summary>
+		/// Empty until the item is saved for the first time.
+		/// </summary>
+		string EntryID {
+			[return: MarshalAs(UnmanagedType.BStr)]
+			[DispId(61470)]
+			get;
+		}
+
+		string HTMLBody {
+			[return: MarshalAs(UnmanagedType.BStr)]
+			[DispId(62468)]
+			get;
+			[DispId(62468)]
+			[param: In]
+			[param: MarshalAs(UnmanagedType.BStr)]
+			set;
+		}
+
+		string SenderName {
+			[return: MarshalAs(UnmanagedType.BStr)]
+			[DispId(3098)]
+			get;
+		}
+
+		string SentOnBehalfOfName {
+			[return: MarshalAs(UnmanagedType.BStr)]
+			[DispId(66)]
+			get;
+			[DispId(66)]
+			[param: In]
+			[param: MarshalAs(UnmanagedType.BStr)]
+			set;
+		}
 	}
 
 	[Guid("00063006-0000-0000-C000-000000000046")]
@@ -290,6 +391,30 @@ namespace Microsoft.Office.Interop.Outlook {
 			[param: In]
 			[param: MarshalAs(UnmanagedType.BStr)]
 			set;
+		}
+
+		Items Items {
+			[return: MarshalAs(UnmanagedType.Interface)]
+			[DispId(12544)]
+			get;
+		}
+
+		/// <summary>
+		/// The direct subfolders only.
+		/// </summary>
+		Folders Folders {
+			[return: MarshalAs(UnmanagedType.Interface)]
+			[DispId(8451)]
+			get;
+		}
+
+		/// <summary>
+		/// The path from the store root, such as \\user@example.com\Inbox.
+		/// </summary>
+		string FolderPath {
+			[return: MarshalAs(UnmanagedType.BStr)]
+			[DispId(64120)]
+			get;
 		}
 	}
 }
