@@ -154,7 +154,7 @@ namespace SolroZo.Outlook.AddIn
 					// "OLE has not been initialized. Cannot operate correctly.", 
 					// "Current thread must be set to single thread apartment (STA) mode"
 					// and etc.
-					System.Threading.Thread.CurrentThread.SetApartmentState(System.Threading.ApartmentState.STA);
+					if (Thread.CurrentThread.GetApartmentState() != ApartmentState.STA) System.Threading.Thread.CurrentThread.SetApartmentState(System.Threading.ApartmentState.STA);
 
 					// resolve all needed services
 					this._mainThreadGuard = this._injector.Resolve<IMainThreadGuard>();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using SolroZo.Common;
 using SolroZo.Common.Abstractions;
 using SolroZo.Outlook.AddIn.MailFinder;
+using SolroZo.Outlook.Service.Extensions;
 
 namespace SolroZo.Outlook.AddIn.Utils
 {
@@ -19,8 +20,8 @@ namespace SolroZo.Outlook.AddIn.Utils
         }
 
         /// <summary>
-        /// Deletes a placeholder matched by both EntryID and subject, first from drafts and then
-        /// from deleted items. A missing item is only logged.
+        /// Deletes a placeholder matched by both message id (SSMailItemID) and subject, first from
+        /// drafts and then from deleted items. A missing item is only logged.
         /// </summary>
         public void CleanupDummyItems(String itemId, String subject)
         {
@@ -46,7 +47,7 @@ namespace SolroZo.Outlook.AddIn.Utils
             // the listed names are searched.
             IEnumerable<String> folderNames = GetFolderNamesByType(folderType);
 
-            Predicate<Outlook.MailItem> condition = (item) => { return (item.EntryID == itemId && item.Subject == subject); };
+            Predicate<Outlook.MailItem> condition = (item) => { return (item.IdEquals(itemId, _logger) && item.SubjectEquals(subject)); };
             
             _logger.DebugFormat("{0}: Search folders", "DeleteItemInFolder()");
             var itemFound = false;

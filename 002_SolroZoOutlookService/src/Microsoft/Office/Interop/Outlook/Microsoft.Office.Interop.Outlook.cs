@@ -7,10 +7,9 @@ using System.Runtime.InteropServices.ComTypes;
 namespace Microsoft.Office.Interop.Outlook {
 
 	/// <summary>
-	/// TypeIdentifier marks this as a local copy of the Outlook type, so each numeric value must
-	/// match Outlook's own. Gaps such as the absent 4 are not free to use.
+	/// These are copies of the Outlook types, so each numeric value must match Outlook's own.
+	/// Gaps such as the absent 4 are not free to use.
 	/// </summary>
-	[TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlAccountType")]
 	public enum OlAccountType {
 		olExchange = 0,
 		olImap = 1,
@@ -19,7 +18,6 @@ namespace Microsoft.Office.Interop.Outlook {
 		olOtherAccount = 5,
 	}
 
-	[TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlAttachmentType")]
 	public enum OlAttachmentType {
 		olByValue = 1,
 		olByReference = 4,
@@ -27,7 +25,6 @@ namespace Microsoft.Office.Interop.Outlook {
 		olOLE = 6,
 	}
 
-	[TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlBodyFormat")]
 	public enum OlBodyFormat {
 		olFormatUnspecified = 0,
 		olFormatPlain = 1,
@@ -35,7 +32,6 @@ namespace Microsoft.Office.Interop.Outlook {
 		olFormatRichText = 3,
 	}
 
-	[TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlInspectorClose")]
 	public enum OlInspectorClose {
 		olSave = 0,
 		olDiscard = 1,
@@ -47,7 +43,6 @@ namespace Microsoft.Office.Interop.Outlook {
 	/// Outlook exactly.
 	/// </summary>
 	[Guid("0006304A-0000-0000-C000-000000000046")]
-	[TypeIdentifier]
 	[ComImport]
 	public interface AddressEntries : IEnumerable {
 
@@ -69,7 +64,6 @@ namespace Microsoft.Office.Interop.Outlook {
 	}
 
 	[Guid("0006304B-0000-0000-C000-000000000046")]
-	[TypeIdentifier]
 	[ComImport]
 	public interface AddressEntry {
 		/// <summary>
@@ -115,7 +109,6 @@ namespace Microsoft.Office.Interop.Outlook {
 	}
 
 	[Guid("00063045-0000-0000-C000-000000000046")]
-	[TypeIdentifier]
 	[ComImport]
 	public interface Recipient {
 		AddressEntry AddressEntry {
@@ -147,7 +140,6 @@ namespace Microsoft.Office.Interop.Outlook {
 	}
 
 	[Guid("0006303B-0000-0000-C000-000000000046")]
-	[TypeIdentifier]
 	[ComImport]
 	public interface Recipients : IEnumerable {
 
@@ -179,7 +171,6 @@ namespace Microsoft.Office.Interop.Outlook {
 	}
 
 	[Guid("00063007-0000-0000-C000-000000000046")]
-	[TypeIdentifier]
 	[ComImport]
 	public interface Attachment {
 		PropertyAccessor PropertyAccessor {
@@ -240,7 +231,6 @@ namespace Microsoft.Office.Interop.Outlook {
 	}
 
 	[Guid("0006303C-0000-0000-C000-000000000046")]
-	[TypeIdentifier]
 	[ComImport]
 	public interface Attachments : IEnumerable {
 
@@ -272,7 +262,6 @@ namespace Microsoft.Office.Interop.Outlook {
 	}
 
 	[Guid("00063034-0000-0000-C000-000000000046")]
-	[TypeIdentifier]
 	[ComImport]
 	public interface _MailItem {
 
@@ -380,7 +369,6 @@ namespace Microsoft.Office.Interop.Outlook {
 	}
 
 	[Guid("00063006-0000-0000-C000-000000000046")]
-	[TypeIdentifier]
 	[ComImport]
 	public interface MAPIFolder {
 		string Name {
@@ -414,6 +402,418 @@ namespace Microsoft.Office.Interop.Outlook {
 		string FolderPath {
 			[return: MarshalAs(UnmanagedType.BStr)]
 			[DispId(64120)]
+			get;
+		}
+	}
+
+	public enum OlAddressEntryUserType {
+		olExchangeUserAddressEntry = 0,
+		olExchangeDistributionListAddressEntry = 1,
+		olExchangePublicFolderAddressEntry = 2,
+		olExchangeAgentAddressEntry = 3,
+		olExchangeOrganizationAddressEntry = 4,
+		olExchangeRemoteUserAddressEntry = 5,
+		olOutlookContactAddressEntry = 10,
+		olOutlookDistributionListAddressEntry = 11,
+		olLdapAddressEntry = 20,
+		olSmtpAddressEntry = 30,
+		olOtherAddressEntry = 40,
+	}
+
+	public enum OlMailRecipientType {
+		olOriginator = 0,
+		olTo = 1,
+		olCC = 2,
+		olBCC = 3,
+	}
+
+	public enum OlDefaultFolders {
+		olFolderDeletedItems = 3,
+		olFolderOutbox = 4,
+		olFolderSentMail = 5,
+		olFolderInbox = 6,
+		olFolderCalendar = 9,
+		olFolderContacts = 10,
+		olFolderJournal = 11,
+		olFolderNotes = 12,
+		olFolderTasks = 13,
+		olFolderDrafts = 16,
+		olPublicFoldersAllPublicFolders = 18,
+		olFolderConflicts = 19,
+		olFolderSyncIssues = 20,
+		olFolderLocalFailures = 21,
+		olFolderServerFailures = 22,
+		olFolderJunk = 23,
+		olFolderRssFeeds = 25,
+		olFolderToDo = 28,
+		olFolderManagedEmail = 29,
+		olFolderSuggestedContacts = 30,
+	}
+
+	public enum OlExchangeStoreType {
+		olPrimaryExchangeMailbox = 0,
+		olExchangeMailbox = 1,
+		olExchangePublicFolder = 2,
+		olNotExchange = 3,
+		olAdditionalExchangeMailbox = 4,
+	}
+
+	public enum OlItemType {
+		olMailItem = 0,
+		olAppointmentItem = 1,
+		olContactItem = 2,
+		olTaskItem = 3,
+		olJournalItem = 4,
+		olNoteItem = 5,
+		olPostItem = 6,
+		olDistributionListItem = 7,
+	}
+
+	/// <summary>
+	/// The item events the add-in handles. Outlook raises them through the source interface
+	/// ItemEvents_10 {0006302B-0000-0000-C000-000000000046} (AttachmentAdd 61451, Close 61444);
+	/// here the item object itself raises them, so a managed item can implement this interface.
+	/// </summary>
+	[ComVisible(false)]
+	public delegate void ItemEvents_10_AttachmentAddEventHandler(Attachment Attachment);
+
+	/// <summary>
+	/// Setting Cancel to true keeps the item open.
+	/// </summary>
+	[ComVisible(false)]
+	public delegate void ItemEvents_10_CloseEventHandler(ref bool Cancel);
+
+	[ComVisible(false)]
+	public interface ItemEvents_10_Event {
+
+		/// <summary>
+		/// Raised after an attachment was added to the item, including attachments added by code.
+		/// </summary>
+		event ItemEvents_10_AttachmentAddEventHandler AttachmentAdd;
+
+		/// <summary>
+		/// Raised when the item's window closes. The same name as _MailItem.Close, so subscribe
+		/// through this interface: ((ItemEvents_10_Event)item).Close += ...
+		/// </summary>
+		event ItemEvents_10_CloseEventHandler Close;
+	}
+
+	/// <summary>
+	/// Application events, raised by Outlook through the source interface ApplicationEvents_11
+	/// {0006302C-0000-0000-C000-000000000046} (ItemSend 61442, Quit 61447).
+	/// Setting Cancel to true stops the item from being sent and leaves it open.
+	/// </summary>
+	[ComVisible(false)]
+	public delegate void ApplicationEvents_11_ItemSendEventHandler([In, MarshalAs(UnmanagedType.IDispatch)] object Item, ref bool Cancel);
+
+	[ComVisible(false)]
+	public delegate void ApplicationEvents_11_QuitEventHandler();
+
+	[ComVisible(false)]
+	public interface ApplicationEvents_11_Event {
+
+		event ApplicationEvents_11_ItemSendEventHandler ItemSend;
+
+		event ApplicationEvents_11_QuitEventHandler Quit;
+	}
+
+	/// <summary>
+	/// Raised by Outlook through the source interface InspectorsEvents
+	/// {00063079-0000-0000-C000-000000000046} (NewInspector 61441) when a window for an item opens,
+	/// before it is shown.
+	/// </summary>
+	[ComVisible(false)]
+	public delegate void InspectorsEvents_NewInspectorEventHandler([In, MarshalAs(UnmanagedType.Interface)] Inspector Inspector);
+
+	[ComVisible(false)]
+	public interface InspectorsEvents_Event {
+
+		event InspectorsEvents_NewInspectorEventHandler NewInspector;
+	}
+
+	/// <summary>
+	/// A mail item. Members come from _MailItem, events from ItemEvents_10_Event.
+	/// </summary>
+	[Guid("00063034-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface MailItem : _MailItem, ItemEvents_10_Event {
+	}
+
+	[Guid("00063001-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface _Application {
+
+		NameSpace Session {
+			[return: MarshalAs(UnmanagedType.Interface)]
+			[DispId(61451)]
+			get;
+		}
+
+		/// <summary>
+		/// Such as "16.0.0.4266". The major number is the Office version (14 is Outlook 2010).
+		/// </summary>
+		string Version {
+			[return: MarshalAs(UnmanagedType.BStr)]
+			[DispId(278)]
+			get;
+		}
+
+		/// <summary>
+		/// The result is late bound, so it converts to the item interface the type asks for,
+		/// for example MailItem for olMailItem.
+		/// </summary>
+		[DispId(266)]
+		[return: MarshalAs(UnmanagedType.IDispatch)]
+		dynamic CreateItem([In] OlItemType ItemType);
+
+		/// <summary>
+		/// The topmost Outlook window, an Explorer or an Inspector, or null when there is none.
+		/// </summary>
+		[DispId(287)]
+		[return: MarshalAs(UnmanagedType.IDispatch)]
+		object ActiveWindow();
+
+		/// <summary>
+		/// Null when no item window is open.
+		/// </summary>
+		[DispId(274)]
+		[return: MarshalAs(UnmanagedType.Interface)]
+		Inspector ActiveInspector();
+
+		/// <summary>
+		/// Null when no folder window is open.
+		/// </summary>
+		[DispId(273)]
+		[return: MarshalAs(UnmanagedType.Interface)]
+		Explorer ActiveExplorer();
+
+		/// <summary>
+		/// "MAPI" is the only supported type. It returns the same object as Session.
+		/// </summary>
+		[DispId(272)]
+		[return: MarshalAs(UnmanagedType.Interface)]
+		NameSpace GetNamespace([In, MarshalAs(UnmanagedType.BStr)] string Type);
+
+		Microsoft.Office.Core.COMAddIns COMAddIns {
+			[return: MarshalAs(UnmanagedType.Interface)]
+			[DispId(280)]
+			get;
+		}
+
+		/// <summary>
+		/// The open item windows.
+		/// </summary>
+		Inspectors Inspectors {
+			[return: MarshalAs(UnmanagedType.Interface)]
+			[DispId(282)]
+			get;
+		}
+	}
+
+	/// <summary>
+	/// Outlook itself. Members come from _Application, events from ApplicationEvents_11_Event.
+	/// </summary>
+	[Guid("00063001-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface Application : _Application, ApplicationEvents_11_Event {
+	}
+
+	/// <summary>
+	/// A window showing a folder's contents. No member is called through this interface.
+	/// </summary>
+	[Guid("00063003-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface Explorer {
+	}
+
+	/// <summary>
+	/// A window showing one item.
+	/// </summary>
+	[Guid("00063005-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface Inspector {
+
+		object CurrentItem {
+			[return: MarshalAs(UnmanagedType.IDispatch)]
+			[DispId(8450)]
+			get;
+		}
+	}
+
+	[Guid("00063008-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface Inspectors : IEnumerable, InspectorsEvents_Event {
+
+		[DispId(80)]
+		int Count {
+			get;
+		}
+
+		[DispId(0)]
+		Inspector this[[In, MarshalAs(UnmanagedType.Struct)] object Index] {
+			[return: MarshalAs(UnmanagedType.Interface)]
+			[DispId(0)]
+			get;
+		}
+	}
+
+	[Guid("000630C5-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface Account {
+
+		string UserName {
+			[return: MarshalAs(UnmanagedType.BStr)]
+			[DispId(64211)]
+			get;
+		}
+
+		OlAccountType AccountType {
+			[return: MarshalAs(UnmanagedType.I4)]
+			[DispId(64210)]
+			get;
+		}
+	}
+
+	[Guid("000630C9-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface ExchangeUser {
+
+		string PrimarySmtpAddress {
+			[return: MarshalAs(UnmanagedType.BStr)]
+			[DispId(64245)]
+			get;
+		}
+	}
+
+	/// <summary>
+	/// Reads and writes MAPI properties by schema name, such as
+	/// "http://schemas.microsoft.com/mapi/proptag/0x37050003" or a named string property.
+	/// </summary>
+	[Guid("0006302D-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface PropertyAccessor {
+
+		/// <summary>
+		/// Throws a COMException with error code 0x8004010F when the property does not exist.
+		/// PT_LONG properties come back as int and string properties as string.
+		/// </summary>
+		[DispId(64251)]
+		[return: MarshalAs(UnmanagedType.Struct)]
+		dynamic GetProperty([In, MarshalAs(UnmanagedType.BStr)] string SchemaName);
+
+		[DispId(64252)]
+		void SetProperty([In, MarshalAs(UnmanagedType.BStr)] string SchemaName, [In, MarshalAs(UnmanagedType.Struct)] object Value);
+
+		[DispId(64401)]
+		void DeleteProperty([In, MarshalAs(UnmanagedType.BStr)] string SchemaName);
+	}
+
+	/// <summary>
+	/// The MAPI session.
+	/// </summary>
+	[Guid("00063002-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface NameSpace {
+
+		Stores Stores {
+			[return: MarshalAs(UnmanagedType.Interface)]
+			[DispId(64216)]
+			get;
+		}
+
+		/// <summary>
+		/// The folder of the given kind in the default store.
+		/// </summary>
+		[DispId(8459)]
+		[return: MarshalAs(UnmanagedType.Interface)]
+		MAPIFolder GetDefaultFolder([In] OlDefaultFolders FolderType);
+	}
+
+	/// <summary>
+	/// A mailbox or data file in the profile.
+	/// </summary>
+	[Guid("000630C7-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface Store {
+
+		string DisplayName {
+			[return: MarshalAs(UnmanagedType.BStr)]
+			[DispId(12289)]
+			get;
+		}
+
+		OlExchangeStoreType ExchangeStoreType {
+			[return: MarshalAs(UnmanagedType.I4)]
+			[DispId(64218)]
+			get;
+		}
+
+		/// <summary>
+		/// The top of the store's folder tree, above Inbox, Drafts and the other folders.
+		/// </summary>
+		[DispId(64219)]
+		[return: MarshalAs(UnmanagedType.Interface)]
+		MAPIFolder GetRootFolder();
+	}
+
+	[Guid("000630C6-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface Stores : IEnumerable {
+
+		[DispId(80)]
+		int Count {
+			get;
+		}
+
+		[DispId(0)]
+		Store this[[In, MarshalAs(UnmanagedType.Struct)] object Index] {
+			[return: MarshalAs(UnmanagedType.Interface)]
+			[DispId(0)]
+			get;
+		}
+	}
+
+	[Guid("00063040-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface Folders : IEnumerable {
+
+		[DispId(80)]
+		int Count {
+			get;
+		}
+
+		[DispId(0)]
+		MAPIFolder this[[In, MarshalAs(UnmanagedType.Struct)] object Index] {
+			[return: MarshalAs(UnmanagedType.Interface)]
+			[DispId(0)]
+			get;
+		}
+	}
+
+	/// <summary>
+	/// A folder. Only MAPIFolder members are used through it.
+	/// </summary>
+	[Guid("00063006-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface Folder : MAPIFolder {
+	}
+
+	/// <summary>
+	/// The items of a folder, of any kind (mail, meeting, report, ...).
+	/// </summary>
+	[Guid("00063041-0000-0000-C000-000000000046")]
+	[ComImport]
+	public interface Items : IEnumerable {
+
+		[DispId(80)]
+		int Count {
+			get;
+		}
+
+		[DispId(0)]
+		object this[[In, MarshalAs(UnmanagedType.Struct)] object Index] {
+			[return: MarshalAs(UnmanagedType.IDispatch)]
+			[DispId(0)]
 			get;
 		}
 	}

@@ -1,0 +1,48 @@
+using System;
+using System.Globalization;
+using SolroZo.Common.Abstractions;
+
+namespace SolroZo.DataLayer.Access.Anchor
+{
+	/// <summary>
+	/// Builds the server address from the registry, where "Host" holds scheme://host and "Port"
+	/// the port.
+	/// </summary>
+	public class EndpointHostBuilder
+	{
+		private readonly IRegistry _registry;
+
+		public EndpointHostBuilder(IRegistry registry)
+		{
+			_registry = registry;
+		}
+
+		/// <summary>
+		/// The stored host with the stored port, e.g. "http://localhost:8080/". Throws
+		/// InvalidOperationException when no host is stored.
+		/// </summary>
+		public string GetHost()
+		{
+			string host = _registry.GetValue("Host");
+			if (string.IsNullOrEmpty(host))
+			{
+				throw new InvalidOperationException("No server host is stored in the settings.");
+			}
+			return GetHostWithPort(host);
+		}
+
+		/// <summary>
+		/// <paramref name="host"/> with the stored port; unchanged when no valid port is stored.
+		/// </summary>
+		public string GetHostWithPort(string host)
+		{
+			UriBuilder builder = new UriBuilder(host);
+			int port;
+			if (int.TryParse(_registry.GetValue("Port"), NumberStyles.None, CultureInfo.InvariantCulture, out port) && port > 0 && port <= 65535)
+			{
+				builder.Port = port;
+			}
+			return builder.Uri.ToString();
+		}
+	}
+}

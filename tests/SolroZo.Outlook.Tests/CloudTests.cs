@@ -1,0 +1,177 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using SolroZo.Cloud.StandIn;
+using SolroZo.Common.Abstractions;
+using SolroZo.Injection;
+using SolroZo.Model.ValueObjects;
+using SolroZo.Outlook.Model.Services;
+using SolroZo.Outlook.Service;
+using SolroZo.Outlook.Service.Representation;
+using SolroZo.Outlook.Service.Responses;
+using Xunit;
+
+namespace SolroZo.Outlook.Tests
+{
+	/// <summary>
+	/// The add-in's cloud side (login, second factor, upload, share links, token expiry) through
+	/// OutlookService, composed as Connecter composes it, against the cloud stand-in on loopback.
+	/// Each test has its own account in the stand-in's data folder and its own port.
+	/// </summary>
+	public class CloudTests : IDisposable
+	{
+		private readonly Container _container = new Container();
+		private readonly IOutlookService _service;
+		private readonly string _dataFolder;
+		private readonly string _user = "u" + Guid.NewGuid().ToString("N").Substring(0, 10);
+
+		private class RefusingCallbacks : IAccessTokenCallbacks
+		{
+			public int Calls;
+
+			public bool expired(IOutlookService sender)
+			{
+				Interlocked.Increment(ref Calls);
+				return true;
+			}
+		}
+
+		public CloudTests()
+		{
+			AssemblyLoader.AutoLoad(_container);
+			_service = _container.Resolve<IOutlookService>();
+			_dataFolder = ((CloudStandIn)_container.Resolve<ICloud>()).DataFolder;
+			Directory.CreateDirectory(_dataFolder);
+		}
+
+		public void Dispose()
+		{
+			_container.Dispose();
+			string accounts = Path.Combine(_dataFolder, "accounts.txt");
+			File.WriteAllLines(accounts, File.ReadAllLines(accounts).Where(l => !l.StartsWith(_user + "|")));
+			File.Delete(Path.Combine(_dataFolder, "settings.txt"));
+			if (Directory.Exists(Path.Combine(_dataFolder, "files", _user)))
+				Directory.Delete(Path.Combine(_dataFolder, "files", _user), true);
+		}
+
+		private void AddAccount(string code = "", int tokenLifetimeSeconds = 3600)
+		{
+			File.AppendAllText(Path.Combine(_dataFolder, "accounts.txt"), _user + "|pw|" + code + "|yes|no\n");
+			File.WriteAllText(Path.Combine(_dataFolder, "settings.txt"), "TokenLifetimeSeconds=" + tokenLifetimeSeconds + "\n");
+		}
+
+		private ServiceReply<INodeRepresentation> GetRoot()
+		{
+			var done = new TaskCompletionSource<ServiceReply<INodeRepresentation>>();
+			_service.GetRepresentationAsync(true, reply => done.SetResult(reply));
+			Assert.True(done.Task.Wait(10000), "no answer from the service");
+			return done.Task.Result;
+		}
+
+		private string CurrentToken()
+		{
+			return _container.Resolve<IDistributedCache>().Get<IToken>("Service_Token").Value;
+		}
+
+		[Fact]
+		public void LoginWithTheRightPasswordConnectsAndAllowsShares()
+		{
+			AddAccount();
+
+			Assert.Equal(ServiceStatus.Success, _service.LoginToHost("http://localhost:18080", _user, "pw").Status);
+			Assert.True(_service.IsConnected);
+			Assert.True(_service.IsCurrentTokenValid());
+			Assert.True(_service.SolroZoAllowed());
+		}
+
+		[Fact]
+		public void LoginWithAWrongPasswordIsRefused()
+		{
+			AddAccount();
+
+			Assert.Equal(ServiceStatus.AuthenticationRequired, _service.LoginToHost("http://localhost:18081", _user, "wrong").Status);
+			Assert.False(_service.IsConnected);
+			Assert.False(_service.IsCurrentTokenValid());
+		}
+
+		[Fact]
+		public void SecondFactorAccountNeedsItsCode()
+		{
+			AddAccount("314159");
+			const string host = "http://localhost:18082";
+
+			Assert.Equal(ServiceStatus.AuthenticationCodeRequired, _service.LoginToHost(host, _user, "pw").Status);
+			Assert.Equal(ServiceStatus.AuthenticationCodeRequired, _service.LoginToHost(host, _user, "pw", "000000").Status);
+			Assert.False(_service.IsConnected);
+			Assert.Equal(ServiceStatus.Success, _service.LoginToHost(host, _user, "pw", "314159").Status);
+		}
+
+		[Fact]
+		public async Task LocalFileIsUploadedAndItsShareLinkDownloadsWithinTheLimit()
+		{
+			AddAccount();
+			Assert.Equal(ServiceStatus.Success, _service.LoginToHost("http://localhost:18083", _user, "pw").Status);
+			string file = Path.Combine(Path.GetTempPath(), _user + ".bin");
+			byte[] bytes = Enumerable.Range(0, 70000).Select(i => (byte)(i * 7)).ToArray();
+			File.WriteAllBytes(file, bytes);
+			var mail = new OutlookStandIn.MailItem(new OutlookStandIn.Application("Tester", "tester@localhost", Path.GetTempPath()));
+			INodeShareSettings settings = _container.Resolve<INodeShareSettingsFactory>().Create();
+			settings.DownloadLimit = 1;
+			Assert.Equal(ServiceStatus.Success, _service.LocalAttach(mail, file, settings, false).Status);
+
+			ServiceReply reply = await _service.ProcessSolroZos(mail, null);
+
+			Assert.Equal(ServiceStatus.Success, reply.Status);
+			Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(_dataFolder, "files", _user, "Shared Items", _user + ".bin")));
+			string link = Regex.Match(mail.HTMLBody, @"http://localhost:18083/s/\w+").Value;
+			using (var http = new HttpClient())
+			{
+				Assert.Equal(bytes, await http.GetByteArrayAsync(link));
+				Assert.Equal(HttpStatusCode.Gone, (await http.GetAsync(link)).StatusCode);
+			}
+			File.Delete(file);
+		}
+
+		[Fact]
+		public void ExpiredTokenIsRefreshedWhenTheAddInLetsIt()
+		{
+			AddAccount(tokenLifetimeSeconds: 2);
+			Assert.Equal(ServiceStatus.Success, _service.LoginToHost("http://localhost:18084", _user, "pw").Status);
+			string token = CurrentToken();
+			int refreshed = 0;
+			_service.AccessTokenRefreshed += (sender, args) => Interlocked.Increment(ref refreshed);
+			Thread.Sleep(2500);
+			Assert.False(_service.IsCurrentTokenValid());
+
+			ServiceReply<INodeRepresentation> root = GetRoot();
+
+			Assert.Equal(ServiceStatus.Success, root.Status);
+			Assert.Contains(root.Result.Children.List, n => n.DisplayName == "Shared Items");
+			Assert.Equal(1, refreshed);
+			Assert.Equal(token, CurrentToken());
+		}
+
+		[Fact]
+		public void ExpiredTokenTheAddInRefusesLeadsToANewLogin()
+		{
+			AddAccount(tokenLifetimeSeconds: 2);
+			Assert.Equal(ServiceStatus.Success, _service.LoginToHost("http://localhost:18085", _user, "pw").Status);
+			string token = CurrentToken();
+			var callbacks = new RefusingCallbacks();
+			_service.setAccessTokenCallbacks(callbacks);
+			Thread.Sleep(2500);
+
+			ServiceReply<INodeRepresentation> root = GetRoot();
+
+			Assert.Equal(ServiceStatus.Success, root.Status);
+			Assert.Equal(1, callbacks.Calls);
+			Assert.NotEqual(token, CurrentToken());
+			Assert.True(_service.IsCurrentTokenValid());
+		}
+	}
+}

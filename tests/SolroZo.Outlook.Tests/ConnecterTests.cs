@@ -1,0 +1,351 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Office.Core;
+using OutlookStandIn;
+using SolroZo.Common.Implementations;
+using SolroZo.Outlook.AddIn.Utils;
+using SolroZo.Outlook.Service.Extensions;
+using Xunit;
+using OL = Microsoft.Office.Interop.Outlook;
+
+namespace SolroZo.Outlook.Tests
+{
+	/// <summary>
+	/// Runs after the parallel tests: the Connecter reads the user's registry (credentials, policy),
+	/// which the other tests' add-ins would read too.
+	/// </summary>
+	[CollectionDefinition(nameof(ConnecterTests), DisableParallelization = true)]
+	public class ConnecterCollection
+	{
+	}
+
+	/// <summary>
+	/// The add-in's jobs through the Connecter, driven as Outlook drives it: the Outlook stand-in's
+	/// object model and add-in host (OnConnection, OnStartupComplete, ribbon callbacks, item
+	/// events), with stored credentials for an account of the cloud stand-in on loopback. Each test
+	/// runs on an STA thread that pumps messages, as Outlook's main thread does; message boxes are
+	/// closed from a timer.
+	/// </summary>
+	[Collection(nameof(ConnecterTests))]
+	public class ConnecterTests : IDisposable
+	{
+		private const string ServerHost = "http://localhost";
+		private const int ServerPort = 18097;
+		private const int MB = 1048576;
+
+		private static readonly string CloudDataFolder = Path.Combine(
+			Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SolroZo", "CloudStandIn");
+
+		private readonly Registry _registry = new Registry(new AddInConfigurationProvider(new SolroZo.Common.Implementations.Directory()));
+		private readonly string _user = "c" + Guid.NewGuid().ToString("N").Substring(0, 10);
+		private readonly string _folder = Path.Combine(Path.GetTempPath(), "connecter-" + Guid.NewGuid().ToString("N"));
+
+		public ConnecterTests()
+		{
+			System.IO.Directory.CreateDirectory(CloudDataFolder);
+			File.AppendAllText(Path.Combine(CloudDataFolder, "accounts.txt"), _user + "|pw||yes|no\n");
+			System.IO.Directory.CreateDirectory(_folder);
+
+			_registry.SetValue("ShowSetupWizard", "0");
+			_registry.SetValue("Host", ServerHost);
+			_registry.SetValue("Port", ServerPort.ToString());
+			_registry.SetValue("UserID", _user);
+			_registry.SetValue("PWD", "pw", true);
+			// Attachments over 1 MB become links.
+			_registry.SetValue("AttachmentPolicy", "1");
+			_registry.SetValue("AttachmentLimitInMB", "1");
+			_registry.SetValue("UseDefaultUploadFolder", "1");
+			_registry.SetValue("UploadFolder", "/Shared Items");
+			_registry.SetValue("UploadRootId", null);
+		}
+
+		public void Dispose()
+		{
+			_registry.SetValue("UserID", null);
+			_registry.SetValue("PWD", null);
+			string accounts = Path.Combine(CloudDataFolder, "accounts.txt");
+			File.WriteAllLines(accounts, File.ReadAllLines(accounts).Where(l => !l.StartsWith(_user + "|")));
+			if (System.IO.Directory.Exists(Path.Combine(CloudDataFolder, "files", _user)))
+				System.IO.Directory.Delete(Path.Combine(CloudDataFolder, "files", _user), true);
+			System.IO.Directory.Delete(_folder, true);
+		}
+
+		#region Harness
+
+		/// <summary>
+		/// Outlook with the add-in connected through the stand-in host.
+		/// </summary>
+		private sealed class OutlookSession : IDisposable
+		{
+			public readonly OutlookStandIn.Application Application;
+			public readonly AddInHost Host;
+
+			public OutlookSession(string pickup, string version = "16.0.0.0")
+			{
+				Application = new OutlookStandIn.Application("Tester", "tester@localhost", pickup) { Version = version };
+				Host = new AddInHost(Application) { Report = message => throw new Xunit.Sdk.XunitException(message) };
+				Host.Connect();
+			}
+
+			public object Call(string callback, string controlId, object context = null)
+			{
+				return Host.Call(callback, new object[] { new RibbonControl(controlId, context, null) });
+			}
+
+			/// <summary>
+			/// True once the auto-login has made share links available.
+			/// </summary>
+			public bool LinksAllowed => Equals(Call("comEventHandler_attachButton_GetEnabled", "attachButton"), true);
+
+			public MailItem Compose(string subject)
+			{
+				var mail = (MailItem)Application.CreateItem(OL.OlItemType.olMailItem);
+				mail.Subject = subject;
+				mail.Display();
+				return mail;
+			}
+
+			public void Dispose()
+			{
+				if (Host.Registration.Connect)
+					Host.Shutdown();
+				((IDisposable)Host.AddIn).Dispose();
+			}
+		}
+
+		private static void OnStaThread(Action body)
+		{
+			ExceptionDispatchInfo failure = null;
+			var thread = new Thread(() =>
+			{
+				try
+				{
+					body();
+				}
+				catch (Exception ex)
+				{
+					failure = ExceptionDispatchInfo.Capture(ex);
+				}
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			thread.Join();
+			failure?.Throw();
+		}
+
+		/// <summary>
+		/// Pumps messages (callbacks marshalled to the main thread) until the condition holds.
+		/// </summary>
+		private static void WaitFor(Func<bool> condition, string what, int seconds = 30)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+			while (!condition())
+			{
+				Assert.True(DateTime.UtcNow < end, "Timed out waiting for: " + what);
+				System.Windows.Forms.Application.DoEvents();
+				Thread.Sleep(20);
+			}
+		}
+
+		/// <summary>
+		/// Runs the action while a timer closes every modal form it opens; returns "caption: text"
+		/// of each (Mono's message box keeps its text in msgbox_text).
+		/// </summary>
+		private static List<string> ClosingMessageBoxes(Action action)
+		{
+			var shown = new List<string>();
+			using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+			{
+				timer.Tick += (s, e) =>
+				{
+					foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+					{
+						object text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form);
+						shown.Add(form.Text + ": " + text);
+						form.Close();
+					}
+				};
+				timer.Start();
+				action();
+			}
+			return shown;
+		}
+
+		private string NewFile(string name, int size)
+		{
+			string path = Path.Combine(_folder, Guid.NewGuid().ToString("N"), name);
+			System.IO.Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllBytes(path, Enumerable.Range(0, size).Select(i => (byte)i).ToArray());
+			return path;
+		}
+
+		private static Attachment[] AttachmentsOf(MailItem mail) => mail.Attachments.Cast<Attachment>().ToArray();
+
+		private static bool IsLocalLink(Attachment attachment) => attachment.IsLocalAttachment(null);
+
+		#endregion
+
+		[Fact]
+		public void StartupAutoLoginEnablesTheComposeRibbon()
+		{
+			OnStaThread(() =>
+			{
+				using (var outlook = new OutlookSession(Path.Combine(_folder, "pickup")))
+				using (var window = new Panel())
+				{
+					// Office loads the ribbons while Outlook starts, before the login.
+					Ribbon ribbon = outlook.Host.GetRibbon("Microsoft.Outlook.Mail.Compose");
+					window.Controls.AddRange(ribbon.BuildGroups(window, null).ToArray());
+					ToolStripItem attach = ribbon.Find(window, "attachButton");
+					Assert.False(attach.Enabled);
+					Assert.Equal(Resources.Resources.AttachButtonDisabled_ToolTip, attach.ToolTipText);
+
+					outlook.Host.StartupComplete();
+
+					// The login's status change invalidates the ribbon, which reads its state again.
+					WaitFor(() => attach.Enabled, "the attach button to be enabled after the login");
+					Assert.Equal(string.Format(Resources.Resources.AttachButton_ToolTip, "SolroZo"), attach.ToolTipText);
+					Assert.True(ribbon.Find(window, "attachButtonAndMenu").Enabled);
+				}
+			});
+		}
+
+		[Fact]
+		public void ConvertTurnsRegularAttachmentsIntoLinksAndSaysWhenNothingIsLeft()
+		{
+			OnStaThread(() =>
+			{
+				using (var outlook = new OutlookSession(Path.Combine(_folder, "pickup")))
+				{
+					outlook.Host.StartupComplete();
+					WaitFor(() => outlook.LinksAllowed, "the login");
+					MailItem mail = outlook.Compose("Convert me");
+					mail.Attachments.Add(NewFile("notes.txt", 100));
+
+					outlook.Call("comEventHandler_attachButtonMenuItem_convertToSolroZo_Action",
+						"attachButtonMenuItem_convertToSolroZo", mail);
+
+					Attachment link = Assert.Single(AttachmentsOf(mail));
+					Assert.Equal("notes.txt (Share Link)", link.DisplayName);
+					Assert.True(IsLocalLink(link));
+
+					List<string> shown = ClosingMessageBoxes(() => outlook.Call(
+						"comEventHandler_attachButtonMenuItem_convertToSolroZo_Action", "attachButtonMenuItem_convertToSolroZo", mail));
+
+					Assert.Equal(new[] { "Information: There is nothing to convert." }, shown);
+					Assert.Same(link, Assert.Single(AttachmentsOf(mail)));
+				}
+			});
+		}
+
+		[Fact]
+		public void PolicyTurnsLargeAttachmentsIntoLinksAndRefusesExcludedTypes()
+		{
+			OnStaThread(() =>
+			{
+				using (var outlook = new OutlookSession(Path.Combine(_folder, "pickup")))
+				{
+					outlook.Host.StartupComplete();
+					WaitFor(() => outlook.LinksAllowed, "the login");
+					MailItem mail = outlook.Compose("Policy");
+
+					mail.Attachments.Add(NewFile("small.txt", 1000));
+					mail.Attachments.Add(NewFile("large.bin", 2 * MB));
+
+					Attachment[] attachments = AttachmentsOf(mail);
+					Assert.Equal(new[] { "small.txt", "large.bin (Share Link)" }, attachments.Select(a => a.DisplayName));
+					Assert.Equal(new[] { false, true }, attachments.Select(IsLocalLink));
+
+					List<string> shown = ClosingMessageBoxes(() => mail.Attachments.Add(NewFile("setup.exe", 2 * MB)));
+
+					Assert.Equal("Attachment is not allowed by policy: Attachments of filetype '.exe' is not allowed by SolroZo policy", Assert.Single(shown));
+					Assert.False(IsLocalLink(AttachmentsOf(mail).Last()));
+					Assert.Equal(3, mail.Attachments.Count);
+				}
+			});
+		}
+
+		[Fact]
+		public void SendWithLinksSendsAProcessedCopyAndRemovesTheDummy()
+		{
+			string pickup = Path.Combine(_folder, "pickup");
+			OnStaThread(() =>
+			{
+				using (var outlook = new OutlookSession(pickup))
+				{
+					outlook.Host.StartupComplete();
+					WaitFor(() => outlook.LinksAllowed, "the login");
+					MailItem mail = outlook.Compose("Report with link");
+					mail.Recipients.Add("Reader <reader@example.com>");
+					mail.HTMLBody = "<html><body><p>Here it is.</p></body></html>";
+					mail.Attachments.Add(NewFile("report.pdf", 2 * MB));
+					Assert.True(IsLocalLink(Assert.Single(AttachmentsOf(mail))));
+
+					mail.Send();
+
+					var folders = outlook.Application.DefaultStore;
+					Folder sent = folders.GetDefaultFolder(OL.OlDefaultFolders.olFolderSentMail);
+					Folder drafts = folders.GetDefaultFolder(OL.OlDefaultFolders.olFolderDrafts);
+					Folder deleted = folders.GetDefaultFolder(OL.OlDefaultFolders.olFolderDeletedItems);
+
+					WaitFor(() => sent.Mails.Any(), "the copy to be sent");
+					MailItem copy = Assert.Single(sent.Mails);
+					Assert.NotSame(mail, copy);
+					Assert.Empty(AttachmentsOf(copy));
+					Assert.Contains(ServerHost + ":" + ServerPort + "/", copy.HTMLBody);
+					Assert.Contains("Here it is.", copy.HTMLBody);
+
+					// The original (the dummy) is cleaned from Drafts and Deleted Items after a pause.
+					WaitFor(() => !drafts.Mails.Any() && !deleted.Mails.Any(), "the dummy to be removed");
+				}
+			});
+
+			string eml = File.ReadAllText(System.IO.Directory.GetFiles(pickup, "*.eml").Single());
+			Assert.Contains("Subject: Report with link", eml);
+			Assert.Contains("reader@example.com", eml);
+		}
+
+		[Fact]
+		public void QuitUnhooksTheMailsAndLeavesTheAddInInactive()
+		{
+			OnStaThread(() =>
+			{
+				using (var outlook = new OutlookSession(Path.Combine(_folder, "pickup")))
+				{
+					outlook.Host.StartupComplete();
+					WaitFor(() => outlook.LinksAllowed, "the login");
+					MailItem mail = outlook.Compose("Still open at quit");
+
+					outlook.Application.RaiseQuit();
+
+					mail.Attachments.Add(NewFile("large.bin", 2 * MB));
+					Assert.Equal("large.bin", Assert.Single(AttachmentsOf(mail)).DisplayName);
+					Assert.Equal(string.Empty, ((IRibbonExtensibility)outlook.Host.AddIn).GetCustomUI("Microsoft.Outlook.Mail.Compose"));
+				}
+				// Disposing the session runs Outlook's OnBeginShutdown and OnDisconnection after
+				// the Quit, then the final release: each finds the add-in already disconnected.
+			});
+		}
+
+		[Fact]
+		public void OutlookBefore2010LeavesTheAddInInactive()
+		{
+			OnStaThread(() =>
+			{
+				using (var outlook = new OutlookSession(Path.Combine(_folder, "pickup"), "12.0.6423.1000"))
+				{
+					outlook.Host.StartupComplete();
+
+					Assert.Null(outlook.Host.GetRibbon("Microsoft.Outlook.Explorer"));
+					Assert.Null(outlook.Host.GetRibbon("Microsoft.Outlook.Mail.Compose"));
+				}
+			});
+		}
+	}
+}
