@@ -32,8 +32,8 @@ namespace OutlookStandIn {
 		/// <summary>Where the host reports what goes wrong in the add-in's calls (stderr by default).</summary>
 		public Action<string> Report { get; set; } = message => Console.Error.WriteLine("OutlookStandIn: " + message);
 
-		/// <summary>Loads the add-in assembly, creates the class with the configured ProgId and calls OnConnection.</summary>
-		public void Connect() {
+		/// <summary>Loads the add-in assembly and creates the class with the configured ProgId (COM activation).</summary>
+		public void Load() {
 			string progId = Settings.AddInProgId;
 			var assembly = Assembly.LoadFrom(Path.Combine(Folder, Settings.AddInAssembly));
 			var type = assembly.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ProgIdAttribute>()?.Value == progId)
@@ -43,6 +43,12 @@ namespace OutlookStandIn {
 			Registration = new COMAddIn(progId, "{" + type.GUID.ToString().ToUpperInvariant() + "}",
 				type.Assembly.GetCustomAttribute<AssemblyTitleAttribute>()?.Title ?? progId) { Object = AddIn };
 			((COMAddIns)Application.COMAddIns).Add(Registration);
+		}
+
+		/// <summary>Calls OnConnection (loading the add-in first if needed).</summary>
+		public void Connect() {
+			if (AddIn == null)
+				Load();
 			((IDTExtensibility2)AddIn).OnConnection(Application, ext_ConnectMode.ext_cm_Startup, Registration, ref _custom);
 			Registration.Connect = true;
 		}

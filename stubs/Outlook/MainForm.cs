@@ -25,6 +25,8 @@ namespace OutlookStandIn {
 			Text = "Outlook (stand-in) - " + application.DefaultAccount.SmtpAddress;
 			Size = new Size(1100, 700);
 			try {
+				host.Load();
+				application.Explorer.Handle = Handle;
 				host.Connect();
 			}
 			catch (Exception ex) {

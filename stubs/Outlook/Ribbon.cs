@@ -96,7 +96,7 @@ namespace OutlookStandIn {
 		}
 
 		public static ToolStrip NewStrip() => new ToolStrip {
-			Dock = DockStyle.Fill, GripStyle = ToolStripGripStyle.Hidden, AutoSize = true,
+			Dock = DockStyle.None, Location = new Point(4, 18), GripStyle = ToolStripGripStyle.Hidden, AutoSize = true,
 			RenderMode = ToolStripRenderMode.System, CanOverflow = false, ImageScalingSize = new Size(32, 32),
 		};
 

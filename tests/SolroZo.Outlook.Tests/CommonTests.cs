@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
 using System.Threading.Tasks;
 using SolroZo.Common;
 using SolroZo.Common.Abstractions;
@@ -70,14 +72,14 @@ namespace SolroZo.Outlook.Tests
 		#region Container
 
 		[Fact]
-		public void Container_GivesOneInstancePerRegistration_BuiltWithTheLargestConstructor()
+		public async Task Container_GivesOneInstancePerRegistration_BuiltWithTheLargestConstructor()
 		{
 			using (Container container = new Container())
 			{
 				container.RegisterType<IPart, Part>();
 				container.RegisterType<IWhole, Whole>();
 
-				IWhole[] wholes = Task.WhenAll(Enumerable.Range(0, 8).Select(_ => Task.Run(() => container.Resolve<IWhole>()))).Result;
+				IWhole[] wholes = await Task.WhenAll(Enumerable.Range(0, 8).Select(_ => Task.Run(() => container.Resolve<IWhole>())));
 
 				Assert.All(wholes, w => Assert.Same(wholes[0], w));
 				Assert.Same(container.Resolve<IPart>(), wholes[0].Part);
@@ -229,29 +231,50 @@ namespace SolroZo.Outlook.Tests
 		}
 
 		#endregion
+	}
 
-		#region Composition
-
+	/// <summary>
+	/// The add-in's own composition: in the Connecter tests' collection, which runs alone, since
+	/// the Connecter reads the user's registry.
+	/// </summary>
+	[Collection("ConnecterTests")]
+	public class CompositionCommonTests
+	{
+		/// <summary>
+		/// Outlook creates the add-in on its STA main thread; so does this test.
+		/// </summary>
 		[Fact]
 		public void Connecter_ResolvesEveryService()
 		{
-			AddIn.Connecter connecter = new AddIn.Connecter();
-			try
+			Exception failure = null;
+			Thread thread = new Thread(() =>
 			{
-				FieldInfo[] fields = typeof(AddIn.Connecter)
-					.GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
-					.Where(f => f.IsInitOnly)
-					.ToArray();
+				try
+				{
+					using (AddIn.Connecter connecter = new AddIn.Connecter())
+					{
+						FieldInfo[] fields = typeof(AddIn.Connecter)
+							.GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+							.Where(f => f.IsInitOnly)
+							.ToArray();
 
-				Assert.NotEmpty(fields);
-				Assert.All(fields, f => Assert.True(f.GetValue(connecter) != null, f.Name + " is null"));
-			}
-			finally
+						Assert.NotEmpty(fields);
+						Assert.All(fields, f => Assert.True(f.GetValue(connecter) != null, f.Name + " is null"));
+					}
+				}
+				catch (Exception ex)
+				{
+					failure = ex;
+				}
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			thread.Join();
+
+			if (failure != null)
 			{
-				connecter.Dispose();
+				ExceptionDispatchInfo.Capture(failure).Throw();
 			}
 		}
-
-		#endregion
 	}
 }

@@ -119,6 +119,25 @@ namespace SolroZo.Outlook.Tests
 			}
 		}
 
+		/// <summary>
+		/// Mono's WindowsFormsSynchronizationContext posts to the thread that created the first one
+		/// in the process (and every new control installs it), so while these tests run each test
+		/// thread has a context that posts to itself instead.
+		/// </summary>
+		private sealed class ThreadContext : SynchronizationContext
+		{
+			private readonly Control _control = new Control();
+
+			public ThreadContext()
+			{
+				IntPtr handle = _control.Handle;
+			}
+
+			public override void Post(SendOrPostCallback d, object state) => _control.BeginInvoke(d, state);
+
+			public override void Send(SendOrPostCallback d, object state) => _control.Invoke(d, state);
+		}
+
 		private static void OnStaThread(Action body)
 		{
 			ExceptionDispatchInfo failure = null;
@@ -126,6 +145,7 @@ namespace SolroZo.Outlook.Tests
 			{
 				try
 				{
+					SynchronizationContext.SetSynchronizationContext(new ThreadContext());
 					body();
 				}
 				catch (Exception ex)
@@ -134,8 +154,16 @@ namespace SolroZo.Outlook.Tests
 				}
 			});
 			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			thread.Join();
+			WindowsFormsSynchronizationContext.AutoInstall = false;
+			try
+			{
+				thread.Start();
+				thread.Join();
+			}
+			finally
+			{
+				WindowsFormsSynchronizationContext.AutoInstall = true;
+			}
 			failure?.Throw();
 		}
 

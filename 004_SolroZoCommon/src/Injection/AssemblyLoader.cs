@@ -28,7 +28,7 @@ namespace SolroZo.Injection
 			Assembly commonAssembly = typeof(Container).Assembly;
 			List<Assembly> assemblies = new List<Assembly> { commonAssembly };
 
-			string folder = Path.GetDirectoryName(commonAssembly.Location);
+			string folder = GetInstallFolder(commonAssembly);
 			foreach (string file in System.IO.Directory.GetFiles(folder, AssemblyPattern).OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
 			{
 				Assembly assembly = Load(file);
@@ -49,6 +49,19 @@ namespace SolroZo.Injection
 		}
 
 		/// <summary>
+		/// The folder the assembly was installed in, also when the host runs a shadow copy of it.
+		/// </summary>
+		private static string GetInstallFolder(Assembly assembly)
+		{
+			Uri codeBase;
+			if (Uri.TryCreate(assembly.CodeBase, UriKind.Absolute, out codeBase) && codeBase.IsFile)
+			{
+				return Path.GetDirectoryName(codeBase.LocalPath);
+			}
+			return Path.GetDirectoryName(assembly.Location);
+		}
+
+		/// <summary>
 		/// An assembly that is already loaded is reused, so its types stay the same types. Returns
 		/// null for a file that is not a .NET assembly.
 		/// </summary>
@@ -66,7 +79,21 @@ namespace SolroZo.Injection
 
 			Assembly loaded = AppDomain.CurrentDomain.GetAssemblies()
 				.FirstOrDefault(a => string.Equals(a.GetName().Name, name.Name, StringComparison.OrdinalIgnoreCase));
-			return loaded ?? Assembly.LoadFrom(file);
+			if (loaded != null)
+			{
+				return loaded;
+			}
+
+			// By name first, so the assembly is the one the host's own references bind to; a host
+			// whose folder is not the add-in's (Outlook) loads it from the file.
+			try
+			{
+				return Assembly.Load(name);
+			}
+			catch (FileNotFoundException)
+			{
+				return Assembly.LoadFrom(file);
+			}
 		}
 
 		private static IEnumerable<Type> GetTypes(Assembly assembly)
