@@ -151,18 +151,25 @@ namespace OutlookStandIn {
 			Read(built);
 		}
 
-		/// <summary>Reads the control's static attributes and get* callbacks.</summary>
+		/// <summary>
+		/// Reads the control's static attributes and get* callbacks. A splitButton and its inner
+		/// button share one item: the button gives label, tip and image, the splitButton the state.
+		/// </summary>
 		void Read(Built b) {
 			var item = b.Item;
-			bool large = Convert.ToInt32(Get(b, "getSize") ?? ((string)b.Element.Attribute("size") == "large" ? 1 : 0)) == 1;
+			if (b.Element.Parent?.Name.LocalName != "splitButton") {
+				item.Enabled = Flag(b, "getEnabled", "enabled");
+				item.Visible = Flag(b, "getVisible", "visible");
+			}
+			if (b.Element.Name.LocalName == "splitButton")
+				return;
 			item.Text = (string)(Get(b, "getLabel") ?? (string)b.Element.Attribute("label") ?? string.Empty);
 			item.ToolTipText = (string)(Get(b, "getSupertip") ?? Get(b, "getScreentip") ?? (string)b.Element.Attribute("supertip") ?? (string)b.Element.Attribute("screentip"));
-			item.Enabled = Flag(b, "getEnabled", "enabled");
-			item.Visible = Flag(b, "getVisible", "visible");
 			if (b.Box != null)
 				b.Box.Text = item.Text;
 			if (item is ToolStripLabel || item is ToolStripSeparator)
 				return;
+			bool large = Convert.ToInt32(Get(b, "getSize") ?? ((string)(b.Element.Parent?.Name.LocalName == "splitButton" ? b.Element.Parent : b.Element).Attribute("size") == "large" ? 1 : 0)) == 1;
 			int size = large ? 32 : 16;
 			var image = Get(b, "getImage") as Image;
 			item.Image?.Dispose();

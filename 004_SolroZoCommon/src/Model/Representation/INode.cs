@@ -17,7 +17,7 @@ namespace SolroZo.Model.Representation
 		long? Size { get; }
 
 		/// <summary>
-		/// Null when the children were not listed.
+		/// Empty for a folder whose children were not listed; null for a file.
 		/// </summary>
 		Children Children { get; }
 
