@@ -21,8 +21,11 @@ namespace SolroZo.Outlook.Tests
 	/// <summary>
 	/// The add-in's cloud side (login, second factor, upload, share links, token expiry) through
 	/// OutlookService, composed as Connecter composes it, against the cloud stand-in on loopback.
-	/// Each test has its own account in the stand-in's data folder and its own port.
+	/// Each test has its own account in the stand-in's data folder and its own port. In the
+	/// collection that runs alone: the tests store credentials in the user's registry and shorten
+	/// the stand-in's token lifetime.
 	/// </summary>
+	[Collection("ConnecterTests")]
 	public class CloudTests : IDisposable
 	{
 		private readonly Container _container = new Container();
@@ -51,6 +54,7 @@ namespace SolroZo.Outlook.Tests
 
 		public void Dispose()
 		{
+			_container.Resolve<IAttachmentPolicyManager>().UploadFolder = null;
 			_container.Dispose();
 			string accounts = Path.Combine(_dataFolder, "accounts.txt");
 			File.WriteAllLines(accounts, File.ReadAllLines(accounts).Where(l => !l.StartsWith(_user + "|")));
@@ -112,13 +116,14 @@ namespace SolroZo.Outlook.Tests
 		}
 
 		[Fact]
-		public async Task LocalFileIsUploadedAndItsShareLinkDownloadsWithinTheLimit()
+		public async Task LocalFileGoesIntoANewUploadFolderAndItsLinkStopsAtTheDownloadLimit()
 		{
 			AddAccount();
 			Assert.Equal(ServiceStatus.Success, _service.LoginToHost("http://localhost:18083", _user, "pw").Status);
 			string file = Path.Combine(Path.GetTempPath(), _user + ".bin");
 			byte[] bytes = Enumerable.Range(0, 70000).Select(i => (byte)(i * 7)).ToArray();
 			File.WriteAllBytes(file, bytes);
+			_container.Resolve<IAttachmentPolicyManager>().UploadFolder = "/Shared Items/Mail/" + _user;
 			var mail = new OutlookStandIn.MailItem(new OutlookStandIn.Application("Tester", "tester@localhost", Path.GetTempPath()));
 			INodeShareSettings settings = _container.Resolve<INodeShareSettingsFactory>().Create();
 			settings.DownloadLimit = 1;
@@ -127,7 +132,7 @@ namespace SolroZo.Outlook.Tests
 			ServiceReply reply = await _service.ProcessSolroZos(mail, null);
 
 			Assert.Equal(ServiceStatus.Success, reply.Status);
-			Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(_dataFolder, "files", _user, "Shared Items", _user + ".bin")));
+			Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(_dataFolder, "files", _user, "Shared Items", "Mail", _user, _user + ".bin")));
 			string link = Regex.Match(mail.HTMLBody, @"http://localhost:18083/s/\w+").Value;
 			using (var http = new HttpClient())
 			{

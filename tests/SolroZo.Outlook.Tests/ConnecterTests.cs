@@ -17,22 +17,12 @@ using OL = Microsoft.Office.Interop.Outlook;
 namespace SolroZo.Outlook.Tests
 {
 	/// <summary>
-	/// Runs after the parallel tests: the Connecter reads the user's registry (credentials, policy),
-	/// which the other tests' add-ins would read too.
-	/// </summary>
-	[CollectionDefinition(nameof(ConnecterTests), DisableParallelization = true)]
-	public class ConnecterCollection
-	{
-	}
-
-	/// <summary>
 	/// The add-in's jobs through the Connecter, driven as Outlook drives it: the Outlook stand-in's
 	/// object model and add-in host (OnConnection, OnStartupComplete, ribbon callbacks, item
 	/// events), with stored credentials for an account of the cloud stand-in on loopback. Each test
 	/// runs on an STA thread that pumps messages, as Outlook's main thread does; message boxes are
 	/// closed from a timer.
 	/// </summary>
-	[Collection(nameof(ConnecterTests))]
 	public class ConnecterTests : IDisposable
 	{
 		private const string ServerHost = "http://localhost";
@@ -57,18 +47,18 @@ namespace SolroZo.Outlook.Tests
 			_registry.SetValue("Port", ServerPort.ToString());
 			_registry.SetValue("UserID", _user);
 			_registry.SetValue("PWD", "pw", true);
-			// Attachments over 1 MB become links.
+			// Attachments over 1 MB become links, uploaded to the default folder.
 			_registry.SetValue("AttachmentPolicy", "1");
 			_registry.SetValue("AttachmentLimitInMB", "1");
-			_registry.SetValue("UseDefaultUploadFolder", "1");
-			_registry.SetValue("UploadFolder", "/Shared Items");
+			_registry.SetValue("UseDefaultUploadFolder", null);
+			_registry.SetValue("UploadFolder", null);
 			_registry.SetValue("UploadRootId", null);
 		}
 
 		public void Dispose()
 		{
-			_registry.SetValue("UserID", null);
-			_registry.SetValue("PWD", null);
+			foreach (string name in new[] { "ShowSetupWizard", "Host", "Port", "UserID", "PWD", "AttachmentPolicy", "AttachmentLimitInMB" })
+				_registry.SetValue(name, null);
 			string accounts = Path.Combine(CloudDataFolder, "accounts.txt");
 			File.WriteAllLines(accounts, File.ReadAllLines(accounts).Where(l => !l.StartsWith(_user + "|")));
 			if (System.IO.Directory.Exists(Path.Combine(CloudDataFolder, "files", _user)))
@@ -79,29 +69,42 @@ namespace SolroZo.Outlook.Tests
 		#region Harness
 
 		/// <summary>
-		/// Outlook with the add-in connected through the stand-in host.
+		/// Outlook with the add-in connected through the stand-in host, and the compose ribbon
+		/// loaded into a window as Office loads it at start-up.
 		/// </summary>
 		private sealed class OutlookSession : IDisposable
 		{
 			public readonly OutlookStandIn.Application Application;
 			public readonly AddInHost Host;
+			private readonly Panel _window = new Panel();
+			private readonly Ribbon _ribbon;
 
 			public OutlookSession(string pickup, string version = "16.0.0.0")
 			{
 				Application = new OutlookStandIn.Application("Tester", "tester@localhost", pickup) { Version = version };
 				Host = new AddInHost(Application) { Report = message => throw new Xunit.Sdk.XunitException(message) };
 				Host.Connect();
+				_ribbon = Host.GetRibbon("Microsoft.Outlook.Mail.Compose");
+				if (_ribbon != null)
+					_window.Controls.AddRange(_ribbon.BuildGroups(_window, null).ToArray());
 			}
 
-			public object Call(string callback, string controlId, object context = null)
-			{
-				return Host.Call(callback, new object[] { new RibbonControl(controlId, context, null) });
-			}
+			public ToolStripItem RibbonItem(string id) => _ribbon.Find(_window, id);
 
 			/// <summary>
-			/// True once the auto-login has made share links available.
+			/// Outlook's start-up completes; the add-in logs in with the stored credentials and
+			/// invalidates the ribbon, which enables the attach button.
 			/// </summary>
-			public bool LinksAllowed => Equals(Call("comEventHandler_attachButton_GetEnabled", "attachButton"), true);
+			public void StartUpAndLogIn()
+			{
+				Host.StartupComplete();
+				WaitFor(() => RibbonItem("attachButton").Enabled, "the login to enable the attach button");
+			}
+
+			public void Call(string callback, string controlId, object context)
+			{
+				Host.Call(callback, new object[] { new RibbonControl(controlId, context, null) });
+			}
 
 			public MailItem Compose(string subject)
 			{
@@ -116,6 +119,7 @@ namespace SolroZo.Outlook.Tests
 				if (Host.Registration.Connect)
 					Host.Shutdown();
 				((IDisposable)Host.AddIn).Dispose();
+				_window.Dispose();
 			}
 		}
 
@@ -143,6 +147,7 @@ namespace SolroZo.Outlook.Tests
 			ExceptionDispatchInfo failure = null;
 			var thread = new Thread(() =>
 			{
+				WindowsFormsSynchronizationContext.AutoInstall = false;
 				try
 				{
 					SynchronizationContext.SetSynchronizationContext(new ThreadContext());
@@ -152,18 +157,14 @@ namespace SolroZo.Outlook.Tests
 				{
 					failure = ExceptionDispatchInfo.Capture(ex);
 				}
+				finally
+				{
+					WindowsFormsSynchronizationContext.AutoInstall = true;
+				}
 			});
 			thread.SetApartmentState(ApartmentState.STA);
-			WindowsFormsSynchronizationContext.AutoInstall = false;
-			try
-			{
-				thread.Start();
-				thread.Join();
-			}
-			finally
-			{
-				WindowsFormsSynchronizationContext.AutoInstall = true;
-			}
+			thread.Start();
+			thread.Join();
 			failure?.Throw();
 		}
 
@@ -225,21 +226,16 @@ namespace SolroZo.Outlook.Tests
 			OnStaThread(() =>
 			{
 				using (var outlook = new OutlookSession(Path.Combine(_folder, "pickup")))
-				using (var window = new Panel())
 				{
-					// Office loads the ribbons while Outlook starts, before the login.
-					Ribbon ribbon = outlook.Host.GetRibbon("Microsoft.Outlook.Mail.Compose");
-					window.Controls.AddRange(ribbon.BuildGroups(window, null).ToArray());
-					ToolStripItem attach = ribbon.Find(window, "attachButton");
+					ToolStripItem attach = outlook.RibbonItem("attachButton");
 					Assert.False(attach.Enabled);
+					Assert.False(outlook.RibbonItem("attachButtonAndMenu").Enabled);
 					Assert.Equal(Resources.Resources.AttachButtonDisabled_ToolTip, attach.ToolTipText);
 
-					outlook.Host.StartupComplete();
+					outlook.StartUpAndLogIn();
 
-					// The login's status change invalidates the ribbon, which reads its state again.
-					WaitFor(() => attach.Enabled, "the attach button to be enabled after the login");
+					Assert.True(outlook.RibbonItem("attachButtonAndMenu").Enabled);
 					Assert.Equal(string.Format(Resources.Resources.AttachButton_ToolTip, "SolroZo"), attach.ToolTipText);
-					Assert.True(ribbon.Find(window, "attachButtonAndMenu").Enabled);
 				}
 			});
 		}
@@ -251,8 +247,7 @@ namespace SolroZo.Outlook.Tests
 			{
 				using (var outlook = new OutlookSession(Path.Combine(_folder, "pickup")))
 				{
-					outlook.Host.StartupComplete();
-					WaitFor(() => outlook.LinksAllowed, "the login");
+					outlook.StartUpAndLogIn();
 					MailItem mail = outlook.Compose("Convert me");
 					mail.Attachments.Add(NewFile("notes.txt", 100));
 
@@ -279,8 +274,7 @@ namespace SolroZo.Outlook.Tests
 			{
 				using (var outlook = new OutlookSession(Path.Combine(_folder, "pickup")))
 				{
-					outlook.Host.StartupComplete();
-					WaitFor(() => outlook.LinksAllowed, "the login");
+					outlook.StartUpAndLogIn();
 					MailItem mail = outlook.Compose("Policy");
 
 					mail.Attachments.Add(NewFile("small.txt", 1000));
@@ -307,8 +301,7 @@ namespace SolroZo.Outlook.Tests
 			{
 				using (var outlook = new OutlookSession(pickup))
 				{
-					outlook.Host.StartupComplete();
-					WaitFor(() => outlook.LinksAllowed, "the login");
+					outlook.StartUpAndLogIn();
 					MailItem mail = outlook.Compose("Report with link");
 					mail.Recipients.Add("Reader <reader@example.com>");
 					mail.HTMLBody = "<html><body><p>Here it is.</p></body></html>";
@@ -346,8 +339,7 @@ namespace SolroZo.Outlook.Tests
 			{
 				using (var outlook = new OutlookSession(Path.Combine(_folder, "pickup")))
 				{
-					outlook.Host.StartupComplete();
-					WaitFor(() => outlook.LinksAllowed, "the login");
+					outlook.StartUpAndLogIn();
 					MailItem mail = outlook.Compose("Still open at quit");
 
 					outlook.Application.RaiseQuit();
