@@ -703,15 +703,9 @@ namespace SolroZo.Outlook.UI.Forms
 
         private void AcceptSettingsCallback(ServiceReply serviceReply)
         {
-            // TestConnectionAsync calls back on a worker thread. Registry and UI work is re-posted
-            // to the UI thread.
-            if (InvokeRequired)
-            {
-                // We're on the background login task thread. Need to invoke on the main thread.
-                BeginInvoke(new LoginCallbackDelegate(AcceptSettingsCallback), serviceReply);
-                return;
-            }
-
+            // TestConnectionAsync calls back on a worker thread, usually after the form has closed,
+            // so nothing is posted to the form (BeginInvoke would fail): only the registry is
+            // written, which any thread may do.
             if (ServiceStatus.Success == serviceReply.Status)
             {
                 _registry.SetValue("ShowSetupWizard", 0.ToString());

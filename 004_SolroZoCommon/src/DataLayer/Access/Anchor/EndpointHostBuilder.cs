@@ -32,13 +32,14 @@ namespace SolroZo.DataLayer.Access.Anchor
 		}
 
 		/// <summary>
-		/// <paramref name="host"/> with the stored port; unchanged when no valid port is stored.
+		/// <paramref name="host"/> with the stored port; unchanged when it names a port of its own
+		/// or no valid port is stored.
 		/// </summary>
 		public string GetHostWithPort(string host)
 		{
 			UriBuilder builder = new UriBuilder(host);
 			int port;
-			if (int.TryParse(_registry.GetValue("Port"), NumberStyles.None, CultureInfo.InvariantCulture, out port) && port > 0 && port <= 65535)
+			if (builder.Uri.IsDefaultPort && int.TryParse(_registry.GetValue("Port"), NumberStyles.None, CultureInfo.InvariantCulture, out port) && port > 0 && port <= 65535)
 			{
 				builder.Port = port;
 			}
