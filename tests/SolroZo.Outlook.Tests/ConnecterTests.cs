@@ -5,12 +5,20 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
 using OutlookStandIn;
+using SolroZo.Common.Abstractions;
 using SolroZo.Common.Implementations;
+using SolroZo.Injection;
+using SolroZo.Model.ValueObjects;
+using SolroZo.Outlook.AddIn;
 using SolroZo.Outlook.AddIn.Utils;
+using SolroZo.Outlook.Model.Services;
 using SolroZo.Outlook.Service.Extensions;
+using SolroZo.Outlook.Service.Representation;
+using SolroZo.Outlook.UI.Interfaces;
 using Xunit;
 using OL = Microsoft.Office.Interop.Outlook;
 
@@ -57,7 +65,7 @@ namespace SolroZo.Outlook.Tests
 
 		public void Dispose()
 		{
-			foreach (string name in new[] { "ShowSetupWizard", "Host", "Port", "UserID", "PWD", "AttachmentPolicy", "AttachmentLimitInMB" })
+			foreach (string name in new[] { "ShowSetupWizard", "Host", "Port", "UserID", "PWD", "AttachmentPolicy", "AttachmentLimitInMB", "ShowAttachmentNotice", "NativeClipDisabled" })
 				_registry.SetValue(name, null);
 			string accounts = Path.Combine(CloudDataFolder, "accounts.txt");
 			File.WriteAllLines(accounts, File.ReadAllLines(accounts).Where(l => !l.StartsWith(_user + "|")));
@@ -183,12 +191,16 @@ namespace SolroZo.Outlook.Tests
 		}
 
 		/// <summary>
-		/// Runs the action while a timer closes every modal form it opens; returns "caption: text"
-		/// of each (Mono's message box keeps its text in msgbox_text).
+		/// Runs the action while a timer closes every modal message box it opens and hands any
+		/// other modal form to drive on each tick (closed when there is no driver, when the driver
+		/// throws, which fails the test, or after 30 s); returns "caption: text" of each form closed
+		/// (Mono's message box keeps its text in msgbox_text).
 		/// </summary>
-		private static List<string> ClosingMessageBoxes(Action action)
+		private static List<string> ClosingMessageBoxes(Action action, Action<Form> drive = null)
 		{
 			var shown = new List<string>();
+			Exception failure = null;
+			DateTime end = DateTime.UtcNow.AddSeconds(30);
 			using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
 			{
 				timer.Tick += (s, e) =>
@@ -196,6 +208,18 @@ namespace SolroZo.Outlook.Tests
 					foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
 					{
 						object text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form);
+						try
+						{
+							if (text == null && drive != null && DateTime.UtcNow < end)
+							{
+								drive(form);
+								continue;
+							}
+						}
+						catch (Exception ex)
+						{
+							failure = failure ?? ex;
+						}
 						shown.Add(form.Text + ": " + text);
 						form.Close();
 					}
@@ -203,8 +227,14 @@ namespace SolroZo.Outlook.Tests
 				timer.Start();
 				action();
 			}
+			if (failure != null)
+				ExceptionDispatchInfo.Capture(failure).Throw();
 			return shown;
 		}
+
+		private static T Child<T>(Control owner, string name) where T : Control => (T)owner.Controls.Find(name, true).Single();
+
+		private static TreeNode Node(TreeNodeCollection nodes, string text) => nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == text);
 
 		private string NewFile(string name, int size)
 		{
@@ -364,6 +394,145 @@ namespace SolroZo.Outlook.Tests
 
 					Assert.Null(outlook.Host.GetRibbon("Microsoft.Outlook.Explorer"));
 					Assert.Null(outlook.Host.GetRibbon("Microsoft.Outlook.Mail.Compose"));
+				}
+			});
+		}
+
+		[Fact]
+		public void AttachButtonAttachesTheCloudAndLocalFilesPickedInTheBrowserAsLinksKeepingTheLocalFile()
+		{
+			string local = NewFile("notes.txt", 100);
+			OnStaThread(() =>
+			{
+				using (var outlook = new OutlookSession(Path.Combine(_folder, "pickup")))
+				{
+					outlook.StartUpAndLogIn();
+					File.WriteAllText(Path.Combine(CloudDataFolder, "files", _user, "report.txt"), "report");
+					MailItem mail = outlook.Compose("From the cloud");
+					var expanded = new HashSet<TreeNode>();
+
+					// The browser's menu item calls the same HandleBrowserAttach as the button.
+					List<string> shown = ClosingMessageBoxes(() => ((ToolStripSplitButton)outlook.RibbonItem("attachButton")).PerformButtonClick(), browser =>
+					{
+						TreeView tree = Child<TreeView>(browser, "multiSelectTreeview");
+						Button attach = Child<Button>(browser, "buttonAttach");
+						TreeNode report = Node(tree.Nodes, "report.txt");
+						if (report == null)
+							return;
+						if (!report.Checked)
+						{
+							report.Checked = true;
+							return;
+						}
+						// The cloud file's details load before Attach is enabled; then This PC, one
+						// folder a tick, down from the drive holding the local file.
+						if (!attach.Enabled)
+							return;
+						TreeNode node = Node(tree.Nodes, "This PC").Nodes.Cast<TreeNode>()
+							.Where(d => local.StartsWith(((INodeRepresentation)d.Tag).Path.TrimEnd('/') + "/")).OrderBy(d => d.Text.Length).Last();
+						foreach (string name in local.Substring(((INodeRepresentation)node.Tag).Path.Length).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+						{
+							if (expanded.Add(node))
+								node.Expand();
+							node = Node(node.Nodes, name);
+							if (node == null)
+								return;
+						}
+						node.Checked = true;
+						attach.PerformClick();
+					});
+
+					Assert.Empty(shown);
+					Attachment[] links = AttachmentsOf(mail).OrderBy(a => a.DisplayName).ToArray();
+					Assert.Equal(new[] { "notes.txt (Share Link)", "report.txt (Share Link)" }, links.Select(a => a.DisplayName));
+					Assert.True(IsLocalLink(links[0]));
+					Assert.Equal(local, links[0].GetFilePath(null));
+					Assert.False(links[0].GetDeleteSource(null));
+					Assert.True(links[1].IsSolroZo(null));
+					Assert.True(File.Exists(local));
+				}
+			});
+		}
+
+		[Fact]
+		public void AttachFileNoticeYesAndDontShowAgainOpensTheBrowserAndTheStoredChoiceSkipsTheNotice()
+		{
+			OnStaThread(() =>
+			{
+				using (var outlook = new OutlookSession(Path.Combine(_folder, "pickup")))
+				{
+					outlook.StartUpAndLogIn();
+					MailItem mail = outlook.Compose("Attach File");
+					Ribbon ribbon = outlook.Host.GetRibbon("Microsoft.Outlook.Mail.Compose");
+					var opened = new List<string>();
+					bool native = true;
+					Action<Form> answer = modal =>
+					{
+						if (opened.LastOrDefault() != modal.Name)
+							opened.Add(modal.Name);
+						if (modal is IAttachmentNoticeDialog)
+						{
+							Child<CheckBox>(modal, "chDontShow").Checked = true;
+							Child<Button>(modal, "btnYes").PerformClick();
+						}
+						else
+							modal.Close();
+					};
+
+					Assert.Empty(ClosingMessageBoxes(() => native = ribbon.RunCommand("AttachFile", mail), answer));
+
+					Assert.False(native);
+					Assert.Equal(new[] { "AttachmentNoticeDialog", "CloudBrowserForm" }, opened);
+					Assert.Equal(new[] { "0", "1", "2" }, new[] { "ShowAttachmentNotice", "NativeClipDisabled", "AttachmentPolicy" }.Select(n => _registry.GetValue(n)));
+
+					opened.Clear();
+					native = true;
+					Assert.Empty(ClosingMessageBoxes(() => native = ribbon.RunCommand("AttachFile", mail), answer));
+
+					Assert.False(native);
+					Assert.Equal(new[] { "CloudBrowserForm" }, opened);
+					Assert.Empty(AttachmentsOf(mail));
+				}
+			});
+		}
+
+		[Fact]
+		public void AnExpiredTokenMakesConnecterLogInAgainSoTheNextRequestHasANewToken()
+		{
+			string settings = Path.Combine(CloudDataFolder, "settings.txt");
+			string saved = File.Exists(settings) ? File.ReadAllText(settings) : null;
+			OnStaThread(() =>
+			{
+				using (var outlook = new OutlookSession(Path.Combine(_folder, "pickup")))
+				{
+					try
+					{
+						File.WriteAllText(settings, "TokenLifetimeSeconds=3\n");
+						outlook.StartUpAndLogIn();
+					}
+					finally
+					{
+						if (saved == null)
+							File.Delete(settings);
+						else
+							File.WriteAllText(settings, saved);
+					}
+					var container = (Container)typeof(Connecter).GetField("_injector", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(outlook.Host.AddIn);
+					var cloud = container.Resolve<ICloud>();
+					IToken expired = container.Resolve<IDistributedCache>().Get<IToken>("Service_Token");
+					WaitFor(() => !cloud.IsTokenValid(expired), "the token to expire");
+
+					// Connecter's 90-minute settings check, on a pool thread as its timer runs it.
+					Task check = Task.Run(() => typeof(Connecter).GetMethod("_settingsCheckerTimer_Elapsed", BindingFlags.NonPublic | BindingFlags.Instance)
+						.Invoke(outlook.Host.AddIn, new object[] { null, null }));
+					WaitFor(() => check.IsCompleted, "the settings check");
+					check.Wait();
+
+					IToken renewed = container.Resolve<IDistributedCache>().Get<IToken>("Service_Token");
+					Assert.NotEqual(expired.Value, renewed.Value);
+					// A new login: had Connecter answered false, the cloud would have refreshed the old token.
+					Assert.False(cloud.IsTokenValid(expired));
+					Assert.Equal(_user, cloud.GetUserInfoResponse(renewed).Result.Workspace.DisplayName);
 				}
 			});
 		}
