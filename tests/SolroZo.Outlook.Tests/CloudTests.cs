@@ -6,15 +6,13 @@ using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using SolroZo.Cloud.StandIn;
 using SolroZo.Common.Abstractions;
 using SolroZo.Injection;
-using SolroZo.Model.ValueObjects;
-using SolroZo.Outlook.Model.Services;
 using SolroZo.Outlook.Service;
 using SolroZo.Outlook.Service.Representation;
 using SolroZo.Outlook.Service.Responses;
 using Xunit;
+using static SolroZo.Outlook.Tests.TestSupport;
 
 namespace SolroZo.Outlook.Tests
 {
@@ -31,7 +29,7 @@ namespace SolroZo.Outlook.Tests
 		private readonly Container _container = new Container();
 		private readonly IOutlookService _service;
 		private readonly string _dataFolder;
-		private readonly string _user = "u" + Guid.NewGuid().ToString("N").Substring(0, 10);
+		private readonly string _user = NewUser("u");
 
 		private class RefusingCallbacks : IAccessTokenCallbacks
 		{
@@ -48,38 +46,21 @@ namespace SolroZo.Outlook.Tests
 		{
 			AssemblyLoader.AutoLoad(_container);
 			_service = _container.Resolve<IOutlookService>();
-			_dataFolder = ((CloudStandIn)_container.Resolve<ICloud>()).DataFolder;
-			Directory.CreateDirectory(_dataFolder);
+			_dataFolder = StandInDataFolder(_container);
 		}
 
 		public void Dispose()
 		{
 			_container.Resolve<IAttachmentPolicyManager>().UploadFolder = null;
 			_container.Dispose();
-			string accounts = Path.Combine(_dataFolder, "accounts.txt");
-			File.WriteAllLines(accounts, File.ReadAllLines(accounts).Where(l => !l.StartsWith(_user + "|")));
+			RemoveCloudAccount(_dataFolder, _user);
 			File.Delete(Path.Combine(_dataFolder, "settings.txt"));
-			if (Directory.Exists(Path.Combine(_dataFolder, "files", _user)))
-				Directory.Delete(Path.Combine(_dataFolder, "files", _user), true);
 		}
 
 		private void AddAccount(string code = "", int tokenLifetimeSeconds = 3600)
 		{
-			File.AppendAllText(Path.Combine(_dataFolder, "accounts.txt"), _user + "|pw|" + code + "|yes|no\n");
+			AddCloudAccount(_dataFolder, _user, "pw", code);
 			File.WriteAllText(Path.Combine(_dataFolder, "settings.txt"), "TokenLifetimeSeconds=" + tokenLifetimeSeconds + "\n");
-		}
-
-		private ServiceReply<INodeRepresentation> GetRoot()
-		{
-			var done = new TaskCompletionSource<ServiceReply<INodeRepresentation>>();
-			_service.GetRepresentationAsync(true, reply => done.SetResult(reply));
-			Assert.True(done.Task.Wait(10000), "no answer from the service");
-			return done.Task.Result;
-		}
-
-		private string CurrentToken()
-		{
-			return _container.Resolve<IDistributedCache>().Get<IToken>("Service_Token").Value;
 		}
 
 		[Fact]
@@ -147,18 +128,18 @@ namespace SolroZo.Outlook.Tests
 		{
 			AddAccount(tokenLifetimeSeconds: 2);
 			Assert.Equal(ServiceStatus.Success, _service.LoginToHost("http://localhost:18084", _user, "pw").Status);
-			string token = CurrentToken();
+			string token = ServiceToken(_container).Value;
 			int refreshed = 0;
 			_service.AccessTokenRefreshed += (sender, args) => Interlocked.Increment(ref refreshed);
 			Thread.Sleep(2500);
 			Assert.False(_service.IsCurrentTokenValid());
 
-			ServiceReply<INodeRepresentation> root = GetRoot();
+			ServiceReply<INodeRepresentation> root = GetRoot(_service);
 
 			Assert.Equal(ServiceStatus.Success, root.Status);
 			Assert.Contains(root.Result.Children.List, n => n.DisplayName == "Shared Items");
 			Assert.Equal(1, refreshed);
-			Assert.Equal(token, CurrentToken());
+			Assert.Equal(token, ServiceToken(_container).Value);
 		}
 
 		[Fact]
@@ -166,16 +147,16 @@ namespace SolroZo.Outlook.Tests
 		{
 			AddAccount(tokenLifetimeSeconds: 2);
 			Assert.Equal(ServiceStatus.Success, _service.LoginToHost("http://localhost:18085", _user, "pw").Status);
-			string token = CurrentToken();
+			string token = ServiceToken(_container).Value;
 			var callbacks = new RefusingCallbacks();
 			_service.setAccessTokenCallbacks(callbacks);
 			Thread.Sleep(2500);
 
-			ServiceReply<INodeRepresentation> root = GetRoot();
+			ServiceReply<INodeRepresentation> root = GetRoot(_service);
 
 			Assert.Equal(ServiceStatus.Success, root.Status);
 			Assert.Equal(1, callbacks.Calls);
-			Assert.NotEqual(token, CurrentToken());
+			Assert.NotEqual(token, ServiceToken(_container).Value);
 			Assert.True(_service.IsCurrentTokenValid());
 		}
 	}

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
-using System.Threading;
 using System.Threading.Tasks;
 using SolroZo.Common;
 using SolroZo.Common.Abstractions;
@@ -14,6 +12,7 @@ using SolroZo.Injection;
 using SolroZo.Outlook.Service;
 using SolroZo.Outlook.Service.Responses;
 using Xunit;
+using static SolroZo.Outlook.Tests.TestSupport;
 
 namespace SolroZo.Outlook.Tests
 {
@@ -246,35 +245,19 @@ namespace SolroZo.Outlook.Tests
 		[Fact]
 		public void Connecter_ResolvesEveryService()
 		{
-			Exception failure = null;
-			Thread thread = new Thread(() =>
+			OnStaThread(() =>
 			{
-				try
+				using (AddIn.Connecter connecter = new AddIn.Connecter())
 				{
-					using (AddIn.Connecter connecter = new AddIn.Connecter())
-					{
-						FieldInfo[] fields = typeof(AddIn.Connecter)
-							.GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
-							.Where(f => f.IsInitOnly)
-							.ToArray();
+					FieldInfo[] fields = typeof(AddIn.Connecter)
+						.GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+						.Where(f => f.IsInitOnly)
+						.ToArray();
 
-						Assert.NotEmpty(fields);
-						Assert.All(fields, f => Assert.True(f.GetValue(connecter) != null, f.Name + " is null"));
-					}
-				}
-				catch (Exception ex)
-				{
-					failure = ex;
+					Assert.NotEmpty(fields);
+					Assert.All(fields, f => Assert.True(f.GetValue(connecter) != null, f.Name + " is null"));
 				}
 			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			thread.Join();
-
-			if (failure != null)
-			{
-				ExceptionDispatchInfo.Capture(failure).Throw();
-			}
 		}
 	}
 }

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
 using OutlookStandIn;
-using SolroZo.Common.Abstractions;
 using SolroZo.Common.Implementations;
 using SolroZo.Injection;
 using SolroZo.Model.ValueObjects;
@@ -20,6 +19,7 @@ using SolroZo.Outlook.Service.Extensions;
 using SolroZo.Outlook.Service.Representation;
 using SolroZo.Outlook.UI.Interfaces;
 using Xunit;
+using static SolroZo.Outlook.Tests.TestSupport;
 using OL = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.Tests
@@ -41,13 +41,13 @@ namespace SolroZo.Outlook.Tests
 			Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SolroZo", "CloudStandIn");
 
 		private readonly Registry _registry = new Registry(new AddInConfigurationProvider(new SolroZo.Common.Implementations.Directory()));
-		private readonly string _user = "c" + Guid.NewGuid().ToString("N").Substring(0, 10);
+		private readonly string _user = NewUser("c");
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), "connecter-" + Guid.NewGuid().ToString("N"));
 
 		public ConnecterTests()
 		{
 			System.IO.Directory.CreateDirectory(CloudDataFolder);
-			File.AppendAllText(Path.Combine(CloudDataFolder, "accounts.txt"), _user + "|pw||yes|no\n");
+			AddCloudAccount(CloudDataFolder, _user, "pw");
 			System.IO.Directory.CreateDirectory(_folder);
 
 			_registry.SetValue("ShowSetupWizard", "0");
@@ -67,10 +67,7 @@ namespace SolroZo.Outlook.Tests
 		{
 			foreach (string name in new[] { "ShowSetupWizard", "Host", "Port", "UserID", "PWD", "AttachmentPolicy", "AttachmentLimitInMB", "ShowAttachmentNotice", "NativeClipDisabled" })
 				_registry.SetValue(name, null);
-			string accounts = Path.Combine(CloudDataFolder, "accounts.txt");
-			File.WriteAllLines(accounts, File.ReadAllLines(accounts).Where(l => !l.StartsWith(_user + "|")));
-			if (System.IO.Directory.Exists(Path.Combine(CloudDataFolder, "files", _user)))
-				System.IO.Directory.Delete(Path.Combine(CloudDataFolder, "files", _user), true);
+			RemoveCloudAccount(CloudDataFolder, _user);
 			System.IO.Directory.Delete(_folder, true);
 		}
 
@@ -150,10 +147,12 @@ namespace SolroZo.Outlook.Tests
 			public override void Send(SendOrPostCallback d, object state) => _control.Invoke(d, state);
 		}
 
+		/// <summary>
+		/// The shared STA thread, with the thread's own synchronization context installed.
+		/// </summary>
 		private static void OnStaThread(Action body)
 		{
-			ExceptionDispatchInfo failure = null;
-			var thread = new Thread(() =>
+			TestSupport.OnStaThread(() =>
 			{
 				WindowsFormsSynchronizationContext.AutoInstall = false;
 				try
@@ -161,33 +160,11 @@ namespace SolroZo.Outlook.Tests
 					SynchronizationContext.SetSynchronizationContext(new ThreadContext());
 					body();
 				}
-				catch (Exception ex)
-				{
-					failure = ExceptionDispatchInfo.Capture(ex);
-				}
 				finally
 				{
 					WindowsFormsSynchronizationContext.AutoInstall = true;
 				}
 			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			thread.Join();
-			failure?.Throw();
-		}
-
-		/// <summary>
-		/// Pumps messages (callbacks marshalled to the main thread) until the condition holds.
-		/// </summary>
-		private static void WaitFor(Func<bool> condition, string what, int seconds = 30)
-		{
-			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-			while (!condition())
-			{
-				Assert.True(DateTime.UtcNow < end, "Timed out waiting for: " + what);
-				System.Windows.Forms.Application.DoEvents();
-				Thread.Sleep(20);
-			}
 		}
 
 		/// <summary>
@@ -233,8 +210,6 @@ namespace SolroZo.Outlook.Tests
 		}
 
 		private static T Child<T>(Control owner, string name) where T : Control => (T)owner.Controls.Find(name, true).Single();
-
-		private static TreeNode Node(TreeNodeCollection nodes, string text) => nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == text);
 
 		private string NewFile(string name, int size)
 		{
@@ -519,7 +494,7 @@ namespace SolroZo.Outlook.Tests
 					}
 					var container = (Container)typeof(Connecter).GetField("_injector", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(outlook.Host.AddIn);
 					var cloud = container.Resolve<ICloud>();
-					IToken expired = container.Resolve<IDistributedCache>().Get<IToken>("Service_Token");
+					IToken expired = ServiceToken(container);
 					WaitFor(() => !cloud.IsTokenValid(expired), "the token to expire");
 
 					// Connecter's 90-minute settings check, on a pool thread as its timer runs it.
@@ -528,7 +503,7 @@ namespace SolroZo.Outlook.Tests
 					WaitFor(() => check.IsCompleted, "the settings check");
 					check.Wait();
 
-					IToken renewed = container.Resolve<IDistributedCache>().Get<IToken>("Service_Token");
+					IToken renewed = ServiceToken(container);
 					Assert.NotEqual(expired.Value, renewed.Value);
 					// A new login: had Connecter answered false, the cloud would have refreshed the old token.
 					Assert.False(cloud.IsTokenValid(expired));

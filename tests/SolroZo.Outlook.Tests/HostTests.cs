@@ -1,10 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.ExceptionServices;
-using System.Threading;
 using OutlookStandIn;
 using Xunit;
+using static SolroZo.Outlook.Tests.TestSupport;
 using OL = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.Tests
@@ -25,23 +24,7 @@ namespace SolroZo.Outlook.Tests
 			string pickup = Path.Combine(Path.GetTempPath(), "pickup-" + Guid.NewGuid().ToString("N"));
 			long logStart = File.Exists(LogPath) ? new FileInfo(LogPath).Length : 0;
 
-			// Outlook calls its add-ins on an STA thread; the test runner's threads are MTA.
-			ExceptionDispatchInfo failure = null;
-			var thread = new Thread(() =>
-			{
-				try
-				{
-					RunHost(pickup);
-				}
-				catch (Exception ex)
-				{
-					failure = ExceptionDispatchInfo.Capture(ex);
-				}
-			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			thread.Join();
-			failure?.Throw();
+			OnStaThread(() => RunHost(pickup));
 
 			string eml = File.ReadAllText(Directory.GetFiles(pickup, "*.eml").Single());
 			Assert.Contains("Subject: Plain mail", eml);

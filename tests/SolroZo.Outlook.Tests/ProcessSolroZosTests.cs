@@ -6,14 +6,13 @@ using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using SolroZo.Cloud.StandIn;
 using SolroZo.Injection;
-using SolroZo.Outlook.Model.Services;
 using SolroZo.Outlook.Service;
 using SolroZo.Outlook.Service.Extensions;
 using SolroZo.Outlook.Service.Representation;
 using SolroZo.Outlook.Service.Responses;
 using Xunit;
+using static SolroZo.Outlook.Tests.TestSupport;
 using OL = Microsoft.Office.Interop.Outlook;
 
 namespace SolroZo.Outlook.Tests
@@ -29,26 +28,22 @@ namespace SolroZo.Outlook.Tests
 		private readonly Container _container = new Container();
 		private readonly IOutlookService _service;
 		private readonly string _dataFolder;
-		private readonly string _user = "p" + Guid.NewGuid().ToString("N").Substring(0, 10);
+		private readonly string _user = NewUser("p");
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), "process-" + Guid.NewGuid().ToString("N"));
 
 		public ProcessSolroZosTests()
 		{
 			AssemblyLoader.AutoLoad(_container);
 			_service = _container.Resolve<IOutlookService>();
-			_dataFolder = ((CloudStandIn)_container.Resolve<ICloud>()).DataFolder;
-			Directory.CreateDirectory(_dataFolder);
+			_dataFolder = StandInDataFolder(_container);
 			Directory.CreateDirectory(_folder);
-			File.AppendAllText(Path.Combine(_dataFolder, "accounts.txt"), _user + "|pw||yes|no\n");
+			AddCloudAccount(_dataFolder, _user, "pw");
 		}
 
 		public void Dispose()
 		{
 			_container.Dispose();
-			string accounts = Path.Combine(_dataFolder, "accounts.txt");
-			File.WriteAllLines(accounts, File.ReadAllLines(accounts).Where(l => !l.StartsWith(_user + "|")));
-			if (Directory.Exists(Path.Combine(_dataFolder, "files", _user)))
-				Directory.Delete(Path.Combine(_dataFolder, "files", _user), true);
+			RemoveCloudAccount(_dataFolder, _user);
 			Directory.Delete(_folder, true);
 		}
 
@@ -64,10 +59,7 @@ namespace SolroZo.Outlook.Tests
 			Directory.CreateDirectory(Path.Combine(root, "Projects"));
 			File.WriteAllText(Path.Combine(root, "Projects", "plan.txt"), "the plan");
 
-			var done = new TaskCompletionSource<ServiceReply<INodeRepresentation>>();
-			_service.GetRepresentationAsync(true, reply => done.SetResult(reply));
-			Assert.True(done.Task.Wait(10000), "no answer from the service");
-			List<INodeRepresentation> children = done.Task.Result.Result.Children.List;
+			List<INodeRepresentation> children = GetRoot(_service).Result.Children.List;
 			return new[] { children.Single(n => n.DisplayName == "report.txt"), children.Single(n => n.DisplayName == "Projects") };
 		}
 

@@ -4,13 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
-using System.Threading;
 using System.Windows.Forms;
 using SolroZo.Cloud.StandIn;
 using SolroZo.Common.Abstractions;
 using SolroZo.Common.AttachmentPolicy;
 using SolroZo.Injection;
-using SolroZo.Model.ValueObjects;
 using SolroZo.Outlook.Model.Services;
 using SolroZo.Outlook.Service;
 using SolroZo.Outlook.Service.Representation;
@@ -18,6 +16,7 @@ using SolroZo.Outlook.Service.Responses;
 using SolroZo.Outlook.UI.CustomControls;
 using SolroZo.Outlook.UI.Interfaces;
 using Xunit;
+using static SolroZo.Outlook.Tests.TestSupport;
 
 namespace SolroZo.Outlook.Tests
 {
@@ -50,7 +49,7 @@ namespace SolroZo.Outlook.Tests
 		private readonly IOutlookService _service;
 		private readonly IRegistry _registry;
 		private readonly string _dataFolder;
-		private readonly string _user = "ui" + Guid.NewGuid().ToString("N").Substring(0, 10);
+		private readonly string _user = NewUser("ui");
 		private readonly List<string> _accounts = new List<string>();
 
 		public UITests()
@@ -58,8 +57,7 @@ namespace SolroZo.Outlook.Tests
 			AssemblyLoader.AutoLoad(_container);
 			_service = _container.Resolve<IOutlookService>();
 			_registry = _container.Resolve<IRegistry>();
-			_dataFolder = ((CloudStandIn)_container.Resolve<ICloud>()).DataFolder;
-			Directory.CreateDirectory(_dataFolder);
+			_dataFolder = StandInDataFolder(_container);
 			ClearRegistry();
 		}
 
@@ -67,10 +65,8 @@ namespace SolroZo.Outlook.Tests
 		{
 			_container.Dispose();
 			ClearRegistry();
-			string accounts = Path.Combine(_dataFolder, "accounts.txt");
-			File.WriteAllLines(accounts, File.ReadAllLines(accounts).Where(l => !_accounts.Any(a => l.StartsWith(a + "|"))));
-			foreach (string user in _accounts.Where(u => Directory.Exists(Path.Combine(_dataFolder, "files", u))))
-				Directory.Delete(Path.Combine(_dataFolder, "files", user), true);
+			foreach (string user in _accounts)
+				RemoveCloudAccount(_dataFolder, user);
 		}
 
 		#region Harness
@@ -83,7 +79,7 @@ namespace SolroZo.Outlook.Tests
 
 		private string AddAccount(string user, string code = "")
 		{
-			File.AppendAllText(Path.Combine(_dataFolder, "accounts.txt"), user + "|pw-" + user + "|" + code + "|yes|no\n");
+			AddCloudAccount(_dataFolder, user, "pw-" + user, code);
 			_accounts.Add(user);
 			return "pw-" + user;
 		}
@@ -99,42 +95,7 @@ namespace SolroZo.Outlook.Tests
 		/// </summary>
 		private string LoggedInUser()
 		{
-			IToken token = _container.Resolve<IDistributedCache>().Get<IToken>("Service_Token");
-			return _container.Resolve<ICloud>().GetUserInfoResponse(token).Result?.Workspace.DisplayName;
-		}
-
-		private static void OnStaThread(Action body)
-		{
-			ExceptionDispatchInfo failure = null;
-			var thread = new Thread(() =>
-			{
-				try
-				{
-					body();
-				}
-				catch (Exception ex)
-				{
-					failure = ExceptionDispatchInfo.Capture(ex);
-				}
-			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			thread.Join();
-			failure?.Throw();
-		}
-
-		/// <summary>
-		/// Pumps messages (service callbacks marshalled to the form) until the condition holds.
-		/// </summary>
-		private static void WaitFor(Func<bool> condition, string what)
-		{
-			DateTime end = DateTime.UtcNow.AddSeconds(30);
-			while (!condition())
-			{
-				Assert.True(DateTime.UtcNow < end, "Timed out waiting for: " + what);
-				System.Windows.Forms.Application.DoEvents();
-				Thread.Sleep(20);
-			}
+			return _container.Resolve<ICloud>().GetUserInfoResponse(ServiceToken(_container)).Result?.Workspace.DisplayName;
 		}
 
 		/// <summary>
@@ -207,11 +168,6 @@ namespace SolroZo.Outlook.Tests
 			Get<TextBox>(control, "txtHost").Text = host;
 			Get<TextBox>(control, "txtUsername").Text = user;
 			Get<TextBox>(control, "txtPassword").Text = password;
-		}
-
-		private static TreeNode Find(TreeNodeCollection nodes, string text)
-		{
-			return nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == text);
 		}
 
 		#endregion
@@ -334,7 +290,7 @@ namespace SolroZo.Outlook.Tests
 						return;
 					}
 					TreeView tree = Get<TreeView>(modal, "tvFolders");
-					TreeNode shared = Find(tree.Nodes, "Shared Items");
+					TreeNode shared = Node(tree.Nodes, "Shared Items");
 					if (shared == null || createClicked)
 						return;
 					tree.SelectedNode = shared;
@@ -365,11 +321,11 @@ namespace SolroZo.Outlook.Tests
 				var browser = _container.Resolve<IFolderBrowserFactory>().Create();
 				Form form = Show(browser);
 				TreeView tree = Get<TreeView>(form, "tvFolders");
-				WaitFor(() => Find(tree.Nodes, "Projects") != null, "the account's folders");
+				WaitFor(() => Node(tree.Nodes, "Projects") != null, "the account's folders");
 
-				Find(tree.Nodes, "Projects").Expand();
-				WaitFor(() => Find(Find(tree.Nodes, "Projects").Nodes, "2024") != null, "the folder's subfolders");
-				tree.SelectedNode = Find(Find(tree.Nodes, "Projects").Nodes, "2024");
+				Node(tree.Nodes, "Projects").Expand();
+				WaitFor(() => Node(Node(tree.Nodes, "Projects").Nodes, "2024") != null, "the folder's subfolders");
+				tree.SelectedNode = Node(Node(tree.Nodes, "Projects").Nodes, "2024");
 				Click(form, "btnOk_Click");
 
 				Assert.Equal(DialogResult.OK, form.DialogResult);
@@ -481,28 +437,28 @@ namespace SolroZo.Outlook.Tests
 					Form form = Show(browser);
 					TreeView tree = Get<TreeView>(form, "multiSelectTreeview");
 					Button attach = Get<Button>(form, "buttonAttach");
-					WaitFor(() => Find(tree.Nodes, "report.txt") != null, "the account tree");
+					WaitFor(() => Node(tree.Nodes, "report.txt") != null, "the account tree");
 
-					Find(tree.Nodes, "report.txt").Checked = true;
-					Find(tree.Nodes, "Projects").Checked = true;
+					Node(tree.Nodes, "report.txt").Checked = true;
+					Node(tree.Nodes, "Projects").Checked = true;
 					WaitFor(() => attach.Enabled, "the picked items to load");
 					Click(form, "ButtonClear_Click");
 					Assert.False(attach.Enabled);
-					WaitFor(() => Find(tree.Nodes, "report.txt") != null, "the account tree to reload");
+					WaitFor(() => Node(tree.Nodes, "report.txt") != null, "the account tree to reload");
 					Assert.DoesNotContain(tree.Nodes.Cast<TreeNode>(), n => n.Checked);
 
 					// This PC: down from the drive holding the folder.
-					TreeNode node = Find(tree.Nodes, "This PC").Nodes.Cast<TreeNode>()
+					TreeNode node = Node(tree.Nodes, "This PC").Nodes.Cast<TreeNode>()
 						.Where(d => (local + "/").StartsWith(((INodeRepresentation)d.Tag).Path)).OrderBy(d => d.Text.Length).Last();
 					foreach (string name in local.Substring(((INodeRepresentation)node.Tag).Path.Length).Split('/').Where(s => s != "").Concat(new[] { "notes.txt" }))
 					{
 						TreeNode parent = node;
 						parent.Expand();
-						WaitFor(() => Find(parent.Nodes, name) != null, name + " in " + parent.Text);
-						node = Find(parent.Nodes, name);
+						WaitFor(() => Node(parent.Nodes, name) != null, name + " in " + parent.Text);
+						node = Node(parent.Nodes, name);
 					}
 					node.Checked = true;
-					Find(tree.Nodes, "report.txt").Checked = true;
+					Node(tree.Nodes, "report.txt").Checked = true;
 					WaitFor(() => attach.Enabled, "the picked items to load");
 					Click(form, "ButtonAttach_Click");
 
