@@ -344,8 +344,10 @@ namespace SolroZo.Cloud.StandIn
 		}
 
 		/// <summary>
-		/// An expired token is refreshed (new expiry, same value) when the callbacks answer false;
-		/// when they answer true, or there are none, the request needs a new login.
+		/// An expired token is refreshed (new expiry, same value) when the callbacks answer false.
+		/// When they answer true, the callbacks have signed in again: the request carries on under
+		/// the same user's newest valid token on this instance, the expired one stays invalid; with
+		/// no such login, or no callbacks, the request needs a new login.
 		/// </summary>
 		private Status Authorize(string tokenValue, out Session session)
 		{
@@ -363,13 +365,25 @@ namespace SolroZo.Cloud.StandIn
 			{
 				// Asked outside the lock: the callbacks may log in again through this instance.
 				IAccessTokenCallbacks callbacks = _callbacks;
-				if (callbacks == null || callbacks.expired(this))
+				if (callbacks == null)
 					return Status.AuthenticationRequired;
 
-				lock (_sync)
-					state.Expires = DateTime.UtcNow + Data.TokenLifetime;
-				_logger.Info(() => "Cloud stand-in: access token refreshed");
-				AccessTokenRefreshed?.Invoke(this, new AccessTokenRefreshedArgs());
+				if (callbacks.expired(this))
+				{
+					TokenState expiredState = state;
+					lock (_sync)
+						state = _tokens.Values.Where(t => t != expiredState && t.User == expiredState.User && t.Expires > DateTime.UtcNow)
+							.OrderBy(t => t.Expires).LastOrDefault();
+					if (state == null)
+						return Status.AuthenticationRequired;
+				}
+				else
+				{
+					lock (_sync)
+						state.Expires = DateTime.UtcNow + Data.TokenLifetime;
+					_logger.Info(() => "Cloud stand-in: access token refreshed");
+					AccessTokenRefreshed?.Invoke(this, new AccessTokenRefreshedArgs());
+				}
 			}
 
 			CloudAccount account = Data.FindAccount(state.User);

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
 using OutlookStandIn;
@@ -15,8 +14,10 @@ using SolroZo.Model.ValueObjects;
 using SolroZo.Outlook.AddIn;
 using SolroZo.Outlook.AddIn.Utils;
 using SolroZo.Outlook.Model.Services;
+using SolroZo.Outlook.Service;
 using SolroZo.Outlook.Service.Extensions;
 using SolroZo.Outlook.Service.Representation;
+using SolroZo.Outlook.Service.Responses;
 using SolroZo.Outlook.UI.Interfaces;
 using Xunit;
 using static SolroZo.Outlook.Tests.TestSupport;
@@ -89,6 +90,7 @@ namespace SolroZo.Outlook.Tests
 				Application = new OutlookStandIn.Application("Tester", "tester@localhost", pickup) { Version = version };
 				Host = new AddInHost(Application) { Report = message => throw new Xunit.Sdk.XunitException(message) };
 				Host.Connect();
+				Application.Explorer.Handle = _window.Handle;
 				_ribbon = Host.GetRibbon("Microsoft.Outlook.Mail.Compose");
 				if (_ribbon != null)
 					_window.Controls.AddRange(_ribbon.BuildGroups(_window, null).ToArray());
@@ -472,7 +474,7 @@ namespace SolroZo.Outlook.Tests
 		}
 
 		[Fact]
-		public void AnExpiredTokenMakesConnecterLogInAgainSoTheNextRequestHasANewToken()
+		public void AnExpiredTokenMakesConnecterLogInAgainWithTheCodeAndTheRequestCarriesOnUnderThatLogin()
 		{
 			string settings = Path.Combine(CloudDataFolder, "settings.txt");
 			string saved = File.Exists(settings) ? File.ReadAllText(settings) : null;
@@ -492,17 +494,33 @@ namespace SolroZo.Outlook.Tests
 						else
 							File.WriteAllText(settings, saved);
 					}
+					// From here the account asks for a second factor.
+					RemoveCloudAccount(CloudDataFolder, _user);
+					AddCloudAccount(CloudDataFolder, _user, "pw", "654321");
 					var container = (Container)typeof(Connecter).GetField("_injector", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(outlook.Host.AddIn);
 					var cloud = container.Resolve<ICloud>();
 					IToken expired = ServiceToken(container);
 					WaitFor(() => !cloud.IsTokenValid(expired), "the token to expire");
 
-					// Connecter's 90-minute settings check, on a pool thread as its timer runs it.
-					Task check = Task.Run(() => typeof(Connecter).GetMethod("_settingsCheckerTimer_Elapsed", BindingFlags.NonPublic | BindingFlags.Instance)
-						.Invoke(outlook.Host.AddIn, new object[] { null, null }));
-					WaitFor(() => check.IsCompleted, "the settings check");
-					check.Wait();
+					// The cloud browser's request meets the expiry; Connecter.Login asks for the code.
+					ServiceReply<INodeRepresentation> root = null;
+					var dialogs = new List<Form>();
+					Assert.Empty(ClosingMessageBoxes(() =>
+					{
+						container.Resolve<IOutlookService>().GetRepresentationAsync(true, reply => root = reply);
+						WaitFor(() => root != null, "the cloud browser's root");
+					}, modal =>
+					{
+						if (!dialogs.Contains(modal))
+							dialogs.Add(modal);
+						Child<TextBox>(modal, "txtCode").Text = "654321";
+						Child<Button>(modal, "btnOk").PerformClick();
+					}));
 
+					// One login, the dialog's: an AutoLogin without the code could not have succeeded.
+					Assert.IsAssignableFrom<IAuthCodeDialog>(Assert.Single(dialogs));
+					Assert.Equal(ServiceStatus.Success, root.Status);
+					Assert.Contains(root.Result.Children.List, n => n.DisplayName == "Shared Items");
 					IToken renewed = ServiceToken(container);
 					Assert.NotEqual(expired.Value, renewed.Value);
 					// A new login: had Connecter answered false, the cloud would have refreshed the old token.
