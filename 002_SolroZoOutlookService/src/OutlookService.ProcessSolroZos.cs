@@ -19,8 +19,8 @@ namespace SolroZo.Outlook.Service
         /// are uploaded to the upload folder first, then every cloud placeholder gets its share
         /// link, the public links are written into the HTML body, secure links go to each
         /// recipient separately, and the placeholders are removed before the mail is saved.
-        /// A missing local file, a full quota or a failed upload throws; ProcessSolroZosAsync
-        /// reports the exception.
+        /// A missing local file, a full quota, a failed upload or a refused secure link throws;
+        /// ProcessSolroZosAsync reports the exception.
         /// </summary>
         public async Task<ServiceReply> ProcessSolroZos(MailItem comItem, List<RecipientSharePermissions> recipients)
         {

@@ -128,7 +128,7 @@ namespace SolroZo.Outlook.Service
                 _currentDomain.UnhandledException += new UnhandledExceptionEventHandler(_currentDomain_UnhandledException);
 
                 // Ties the cloud SDK's expiry callback and refresh event to this instance.
-                // Dispose(true) clears the callbacks.
+                // Dispose(true) clears the callbacks and both subscriptions.
                 _cloud.setAccessTokenCallbacks(new AccessTokenCallbacks(this));
                 _cloud.AccessTokenRefreshed += _cloud_AccessTokenRefreshed;
             }
@@ -152,6 +152,8 @@ namespace SolroZo.Outlook.Service
                 if (disposing)
                 {
                     _cloud.setAccessTokenCallbacks(null);
+                    _cloud.AccessTokenRefreshed -= _cloud_AccessTokenRefreshed;
+                    _currentDomain.UnhandledException -= _currentDomain_UnhandledException;
                 }
             }
         }
@@ -404,10 +406,15 @@ namespace SolroZo.Outlook.Service
                         if (!AsyncJobEnter())
                             return; //Missed the barge
 
-                        ServiceReply reply = AutoLogin();
-                        callback(reply);
-
-                        AsyncJobExit();
+                        try
+                        {
+                            ServiceReply reply = AutoLogin();
+                            callback(reply);
+                        }
+                        finally
+                        {
+                            AsyncJobExit();
+                        }
                     }
                 });
             }
@@ -545,10 +552,15 @@ namespace SolroZo.Outlook.Service
                         if (!AsyncJobEnter())
                             return; //Missed the barge
 
-                        ServiceReply reply = LoginToHost(apiUrl, username, password, authCode);
-                        callback(reply);
-
-                        AsyncJobExit();
+                        try
+                        {
+                            ServiceReply reply = LoginToHost(apiUrl, username, password, authCode);
+                            callback(reply);
+                        }
+                        finally
+                        {
+                            AsyncJobExit();
+                        }
                     }
                 });
             }
@@ -580,10 +592,15 @@ namespace SolroZo.Outlook.Service
                         if (!AsyncJobEnter())
                             return; //Missed the barge
 
-                        ServiceReply reply = Login(username, password, authCode);
-                        callback(reply);
-
-                        AsyncJobExit();
+                        try
+                        {
+                            ServiceReply reply = Login(username, password, authCode);
+                            callback(reply);
+                        }
+                        finally
+                        {
+                            AsyncJobExit();
+                        }
                     }
                 });
             }
@@ -600,10 +617,15 @@ namespace SolroZo.Outlook.Service
                         if (!AsyncJobEnter())
                             return; //Missed the barge
 
-                        ServiceReply reply = TestConnection(apiUrl, username, password);
-                        callback(reply);
-
-                        AsyncJobExit();
+                        try
+                        {
+                            ServiceReply reply = TestConnection(apiUrl, username, password);
+                            callback(reply);
+                        }
+                        finally
+                        {
+                            AsyncJobExit();
+                        }
                     }
                 });
             }
@@ -685,8 +707,9 @@ namespace SolroZo.Outlook.Service
                                     var deserNode = _serializer.Deserialize(node, nodeRepresentation.GetType()) as INodeRepresentation;
                                     // An existing solrozo with the same ReferenceUri
                                     // makes the whole call a no-op, so attaching the same node
-                                    // twice adds it once.
-                                    if (deserNode.ReferenceUri == nodeRepresentation.ReferenceUri)
+                                    // twice adds it once. One whose node this instance does not
+                                    // hold (e.g. after a restart) is not compared.
+                                    if (deserNode != null && deserNode.ReferenceUri == nodeRepresentation.ReferenceUri)
                                     {
                                         return;
                                     }
@@ -1540,6 +1563,10 @@ namespace SolroZo.Outlook.Service
                             
                             response = this._cloud.GetShareUri(requestParams, token);
 
+                            // A secure link the server refused stops the mail with its message.
+                            if (!includeLink && response.Status != Status.Success)
+                                throw new Exception(string.Format("Can't create the secure share link for '{0}': {1}", representation.DisplayName, response.Message));
+
                             if (!includeLink)
                                 shareLinksContents.Add(response.Result);
 
@@ -1774,10 +1801,15 @@ namespace SolroZo.Outlook.Service
                         if (!AsyncJobEnter())
                             return; //Missed the barge
 
-                        ServiceReply<INodeRepresentation> node = GetRepresentation(refresh);
-                        callback(node);
-
-                        AsyncJobExit();
+                        try
+                        {
+                            ServiceReply<INodeRepresentation> node = GetRepresentation(refresh);
+                            callback(node);
+                        }
+                        finally
+                        {
+                            AsyncJobExit();
+                        }
                     }
                 });
             }
@@ -1794,10 +1826,15 @@ namespace SolroZo.Outlook.Service
                         if (!AsyncJobEnter())
                             return; //Missed the barge
 
-                        ServiceReply<INodeRepresentation> node = GetRepresentation(itemUri, refresh);
-                        callback(node, itemUri);
-
-                        AsyncJobExit();
+                        try
+                        {
+                            ServiceReply<INodeRepresentation> node = GetRepresentation(itemUri, refresh);
+                            callback(node, itemUri);
+                        }
+                        finally
+                        {
+                            AsyncJobExit();
+                        }
                     }
                 });
             }

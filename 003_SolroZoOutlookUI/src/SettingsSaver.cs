@@ -47,10 +47,10 @@ namespace SolroZo.Outlook.UI
                 string.Compare(Username, credentialsInfo.Username, StringComparison.InvariantCultureIgnoreCase) != 0)
                 return false;
 
-            // Trailing slashes are dropped, so "host/" equals "host"; a null Host on either side
-            // throws here.
-            var thisHostName = Host.TrimEnd('/');
-            var otherHostName = credentialsInfo.Host.TrimEnd('/');
+            // Trailing slashes are dropped, so "host/" equals "host"; a null Host equals only
+            // another null Host.
+            var thisHostName = Host?.TrimEnd('/');
+            var otherHostName = credentialsInfo.Host?.TrimEnd('/');
 
             return
                 (string.Compare(thisHostName, otherHostName, StringComparison.InvariantCulture) == 0);

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -94,6 +95,24 @@ namespace SolroZo.Outlook.Tests
 			Assert.Equal(ServiceStatus.AuthenticationCodeRequired, _service.LoginToHost(host, _user, "pw", "000000").Status);
 			Assert.False(_service.IsConnected);
 			Assert.Equal(ServiceStatus.Success, _service.LoginToHost(host, _user, "pw", "314159").Status);
+		}
+
+		[Fact]
+		public void ShutdownDoesNotWaitForALoginJobWhoseCallbackThrew()
+		{
+			AddAccount();
+			var answered = new ManualResetEventSlim();
+			_service.LoginToHostAsync("http://localhost:18086", _user, "pw", reply =>
+			{
+				answered.Set();
+				throw new InvalidOperationException("the caller's callback failed");
+			});
+			Assert.True(answered.Wait(10000), "no answer from the service");
+
+			var watch = Stopwatch.StartNew();
+			_service.Shutdown();
+
+			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), "Shutdown waited " + watch.Elapsed);
 		}
 
 		[Fact]

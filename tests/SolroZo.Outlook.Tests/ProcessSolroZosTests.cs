@@ -141,6 +141,40 @@ namespace SolroZo.Outlook.Tests
 		}
 
 		[Fact]
+		public void AttachingToAMailWithAPlaceholderFromBeforeARestartAddsTheLink()
+		{
+			INodeRepresentation[] nodes = LoginWithCloudItems("http://localhost:18093");
+			OutlookStandIn.MailItem mail = NewMail("ann@example.com");
+			Assert.Equal(ServiceStatus.Success, _service.CloudAttach(mail, nodes[0], Settings(false)).Status);
+
+			using (var restarted = new Container())
+			{
+				AssemblyLoader.AutoLoad(restarted);
+				ServiceReply reply = restarted.Resolve<IOutlookService>().CloudAttach(mail, nodes[1], Settings(false));
+				Assert.Equal(ServiceStatus.Success, reply.Status);
+			}
+
+			Assert.Equal(new[] { "report.txt (Share Link)", "Projects (Share Link)" }, mail.Attachments.Cast<OL.Attachment>().Select(a => a.DisplayName));
+		}
+
+		[Fact]
+		public async Task SecureLinkTheServerRefusesStopsTheMailWithTheServersMessage()
+		{
+			INodeRepresentation file = LoginWithCloudItems("http://localhost:18094")[0];
+			OutlookStandIn.MailItem mail = NewMail("ann@example.com");
+			Assert.Equal(ServiceStatus.Success, _service.CloudAttach(mail, file, Settings(true)).Status);
+			File.Delete(Path.Combine(_dataFolder, "files", _user, "report.txt"));
+			OutlookServiceReply<string> reported = null;
+
+			await _service.ProcessSolroZosAsync(mail, new List<RecipientSharePermissions>(), reply => reported = reply);
+
+			Assert.Equal(ServiceStatus.Failure, reported.Status);
+			Assert.Contains("The item to share does not exist.", reported.Result);
+			Assert.False(mail.Sent);
+			Assert.Equal(1, mail.Attachments.Count);
+		}
+
+		[Fact]
 		public async Task MissingLocalFileFailsAskingToReattach()
 		{
 			Assert.Equal(ServiceStatus.Success, _service.LoginToHost("http://localhost:18092", _user, "pw").Status);

@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Threading;
 using System.Windows.Forms;
 using SolroZo.Cloud.StandIn;
 using SolroZo.Common.Abstractions;
@@ -14,7 +18,9 @@ using SolroZo.Outlook.Service;
 using SolroZo.Outlook.Service.Representation;
 using SolroZo.Outlook.Service.Responses;
 using SolroZo.Outlook.UI.CustomControls;
+using SolroZo.Outlook.UI;
 using SolroZo.Outlook.UI.Interfaces;
+using SolroZo.Outlook.UI.Utils;
 using Xunit;
 using static SolroZo.Outlook.Tests.TestSupport;
 
@@ -204,6 +210,59 @@ namespace SolroZo.Outlook.Tests
 			Assert.Equal(other, LoggedInUser());
 			Assert.Equal(other, _registry.GetValue("UserID"));
 			Assert.Equal(password, _registry.GetValue("PWD", true));
+		}
+
+		[Fact]
+		public void SettingsOkWithAChangedPasswordAfterACodeChallengeLogsInAgainInsteadOfAskingForTheCode()
+		{
+			string password = AddAccount(_user, "141421");
+
+			OnStaThread(() =>
+			{
+				Form form = Show(_container.Resolve<ISettingsFormFactory>().Create());
+				EnterServer(form, "http://localhost:18119", _user, password);
+				bool codeAsked = false;
+				Action<Form> cancelCode = modal => { codeAsked = true; modal.Close(); };
+
+				Assert.Empty(WithModals(() => Click(form, "btnOk_Click"), cancelCode));
+				Assert.True(codeAsked);
+
+				codeAsked = false;
+				Get<TextBox>(Get<Control>(form, "setupServerSettingsControl"), "txtPassword").Text = "wrong";
+				Assert.Equal(Resources.Resources.SettingsForm_ServiceStatus_AuthenticationRequired, Assert.Single(WithModals(() => Click(form, "btnOk_Click"), cancelCode)));
+				// The same new values again: refused by a new login, with no code asked for them.
+				Assert.Equal(Resources.Resources.SettingsForm_ServiceStatus_AuthenticationRequired, Assert.Single(WithModals(() => Click(form, "btnOk_Click"), cancelCode)));
+				Assert.False(codeAsked);
+				Click(form, "btnCancel_Click");
+			});
+		}
+
+		[Fact]
+		public void CredentialsWithoutAHostDifferFromOnesWithAHost()
+		{
+			var entered = new LoginCredentialsInfo("ann", "pw", "http://localhost:8080/");
+
+			Assert.False(new LoginCredentialsInfo("ann", "pw", null).Equals(entered));
+			Assert.False(entered.Equals(new LoginCredentialsInfo("ann", "pw", null)));
+			Assert.True(new LoginCredentialsInfo("ann", "pw", null).Equals(new LoginCredentialsInfo("ANN", "pw", null)));
+		}
+
+		[Fact]
+		public void UpdateContainersGivesNestedContainersTheFontForTheScreensDpi()
+		{
+			OnStaThread(() =>
+			{
+				using (var form = new Form())
+				{
+					var inner = new UserControl { Font = new Font(FontFamily.GenericSansSerif, 20f) };
+					form.Controls.Add(inner);
+
+					form.UpdateContainers();
+
+					using (Graphics graphics = form.CreateGraphics())
+						Assert.Equal(11 * 72f / graphics.DpiX, inner.Font.Size, 2);
+				}
+			});
 		}
 
 		[Fact]
@@ -419,8 +478,42 @@ namespace SolroZo.Outlook.Tests
 		}
 
 		[Fact]
+		public void SetupWizardStaysOnTheSignInPageWhenTheLoginAfterAPassedTestFails()
+		{
+			string password = AddAccount(_user);
+			// Another program holds the port: the connection test passes, the login cannot serve there.
+			var other = new TcpListener(IPAddress.Loopback, 18120);
+			other.Start();
+			try
+			{
+				OnStaThread(() =>
+				{
+					Form wizard = Show(_container.Resolve<ISetupWizardFormFactory>().Create());
+					EnterServer(wizard, "http://localhost:18120", _user, password);
+
+					List<string> shown = WithModals(() =>
+					{
+						Click(wizard, "btnNextTab1_Click");
+						WaitFor(() => wizard.Cursor == Cursors.Default, "the connection test and the login");
+					});
+
+					Assert.Equal(new[] { Resources.Resources.SettingsForm_ServiceStatus_Failure }, shown);
+					Assert.Same(Get<TabPage>(wizard, "tabPage1"), Get<TabControl>(wizard, "tabControl").SelectedTab);
+					wizard.Close();
+				});
+			}
+			finally
+			{
+				other.Stop();
+			}
+			Assert.False(_service.IsConnected);
+		}
+
+		[Fact]
 		public void CloudBrowserReturnsTheFilesPickedAfterClearSelectedFromAccountAndThisPC()
 		{
+			// Short-lived tokens: a request after the expiry refreshes the token on a worker thread.
+			File.WriteAllText(Path.Combine(_dataFolder, "settings.txt"), "TokenLifetimeSeconds=2\n");
 			LogIn("http://localhost:18118", _user, AddAccount(_user));
 			string root = Path.Combine(_dataFolder, "files", _user);
 			File.WriteAllText(Path.Combine(root, "report.txt"), "report");
@@ -438,10 +531,14 @@ namespace SolroZo.Outlook.Tests
 					TreeView tree = Get<TreeView>(form, "multiSelectTreeview");
 					Button attach = Get<Button>(form, "buttonAttach");
 					WaitFor(() => Node(tree.Nodes, "report.txt") != null, "the account tree");
+					_registry.SetValue("SecureSharebyDefault", "1");
+					Thread.Sleep(2500);
 
 					Node(tree.Nodes, "report.txt").Checked = true;
 					Node(tree.Nodes, "Projects").Checked = true;
 					WaitFor(() => attach.Enabled, "the picked items to load");
+					// The token refresh re-reads the share defaults.
+					WaitFor(() => Get<CheckBox>(Get<Control>(form, "setupShareSettingsControl"), "chSecureShare").Checked, "the refresh to update the share settings");
 					Click(form, "ButtonClear_Click");
 					Assert.False(attach.Enabled);
 					WaitFor(() => Node(tree.Nodes, "report.txt") != null, "the account tree to reload");
@@ -473,6 +570,7 @@ namespace SolroZo.Outlook.Tests
 			finally
 			{
 				Directory.Delete(local, true);
+				File.Delete(Path.Combine(_dataFolder, "settings.txt"));
 			}
 		}
 

@@ -111,13 +111,13 @@ namespace SolroZo.Outlook.AddIn.MailFinder
         }
 
         /// <summary>
-        /// Example: with 120 items and a limit of 50, start is 70, so items 120 down to 70 are
-        /// scanned, which is 51 items. With 30 items, start is 1.
+        /// Example: with 120 items and a limit of 50, start is 71, so items 120 down to 71 are
+        /// scanned, which is 50 items. With 30 items, start is 1.
         /// </summary>
         uint CalculateStartIndexForBackwardsProcessing(uint numberOfItems)
         {
             if (numberOfItems > _settings.MaxMailItemsCountToScan)
-                return (numberOfItems - _settings.MaxMailItemsCountToScan);
+                return (numberOfItems - _settings.MaxMailItemsCountToScan + 1);
 
             return 1;
         }

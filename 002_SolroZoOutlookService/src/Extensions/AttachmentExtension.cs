@@ -311,10 +311,14 @@ namespace SolroZo.Outlook.Service.Extensions
         public static bool IsEmbedded(this Outlook.Attachment comAttachment, ILogger logger = null)
         {
             // get the message the attachment is added to
-            Outlook.MailItem comMailItem = comAttachment.Parent as Outlook.MailItem;
+            object comParent = comAttachment.Parent;
+            Outlook.MailItem comMailItem = comParent as Outlook.MailItem;
             // An attachment whose parent is not a mail item is never treated as embedded.
             if (comMailItem == null)
+            {
+                COMReleaser.TryToReleaseComObject(ref comParent, logger);
                 return false;
+            }
 
             try
             {

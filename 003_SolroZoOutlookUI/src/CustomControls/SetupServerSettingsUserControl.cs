@@ -58,7 +58,8 @@ namespace SolroZo.Outlook.UI.CustomControls
         {
             // The DPI is read before InitializeComponent, so the designer layout is built with the
             // updated font.
-            Font.UpdateFont(CreateGraphics().DpiX);
+            using (var graphics = CreateGraphics())
+                this.UpdateFont(graphics.DpiX);
             InitializeComponent();
             this.UpdateContainers();
         }

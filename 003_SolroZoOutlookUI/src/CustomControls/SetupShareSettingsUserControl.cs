@@ -101,7 +101,8 @@ namespace SolroZo.Outlook.UI.CustomControls
         {
             // The DPI is read before InitializeComponent, so the designer layout is built with the
             // updated font.
-            Font.UpdateFont(CreateGraphics().DpiX);
+            using (var graphics = CreateGraphics())
+                this.UpdateFont(graphics.DpiX);
             InitializeComponent();
             this.UpdateContainers();
         }
@@ -112,7 +113,7 @@ namespace SolroZo.Outlook.UI.CustomControls
         /// </summary>
         public void SetupSettings(IRegistry registry)
         {
-            var toolTip = new ToolTip();
+            var toolTip = new ToolTip(this.components);
             toolTip.AutoPopDelay = 10000;
             toolTip.InitialDelay = 1000;
             toolTip.ReshowDelay = 500;

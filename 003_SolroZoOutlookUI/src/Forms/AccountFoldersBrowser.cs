@@ -104,6 +104,7 @@ namespace SolroZo.Outlook.UI.Forms
             {
                 MessageBox.Show("You are not logged in.", "Error", MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
+                tvFolders.Cursor = Cursors.Default;
 
                 return;
             }
@@ -255,6 +256,7 @@ namespace SolroZo.Outlook.UI.Forms
                 MessageBox.Show("You are not logged in.", "Error", MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
                 tvFolders.Cursor = Cursors.Default;
+                _inProgressNodes.Remove(uri);
 
                 return;
             }

@@ -94,7 +94,8 @@ namespace SolroZo.Outlook.UI.Forms
 
             // The form's font and DPI are read before InitializeComponent builds the controls. The
             // suppression above covers these virtual calls in a constructor.
-            ExtensionMethods.UpdateFont(this.Font, this.CreateGraphics().DpiX);
+            using (var graphics = this.CreateGraphics())
+                this.UpdateFont(graphics.DpiX);
             this.InitializeComponent();
             this.UpdateContainers();
             this.multiSelectTreeview.TreeViewNodeSorter = nodeSorter;

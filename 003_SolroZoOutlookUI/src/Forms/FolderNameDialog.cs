@@ -26,7 +26,8 @@ namespace SolroZo.Outlook.UI.Forms
         public FolderNameDialog()
         {
             // The font is adjusted from the screen's horizontal DPI before the controls are built.
-            Font.UpdateFont(CreateGraphics().DpiX);
+            using (var graphics = CreateGraphics())
+                this.UpdateFont(graphics.DpiX);
             InitializeComponent();
             this.UpdateContainers();
 

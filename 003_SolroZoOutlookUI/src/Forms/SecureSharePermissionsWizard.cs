@@ -36,7 +36,8 @@ namespace SolroZo.Outlook.UI.Forms
             _openedWith = recipients.Select(r => Tuple.Create(r.CanUpload, r.CanDelete)).ToList();
 
             // The font is adjusted from the screen's horizontal DPI before the controls are built.
-            Font.UpdateFont(CreateGraphics().DpiX);
+            using (var graphics = CreateGraphics())
+                this.UpdateFont(graphics.DpiX);
             InitializeComponent();
             this.UpdateContainers();
 

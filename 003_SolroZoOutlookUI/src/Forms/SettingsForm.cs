@@ -454,7 +454,8 @@ namespace SolroZo.Outlook.UI.Forms
             _2FactorAuthenticationCodeExpirationTimer.Elapsed += _2FactorAuthenticationCodeExpirationTimer_Elapsed;
 
             // Apply font and resize controls based on DPI
-            ExtensionMethods.UpdateFont(Font, CreateGraphics().DpiX);
+            using (var graphics = CreateGraphics())
+                this.UpdateFont(graphics.DpiX);
             InitializeComponent();
             this.UpdateContainers(); // dynamic control sizing and positioning based on form size
 
@@ -714,8 +715,8 @@ namespace SolroZo.Outlook.UI.Forms
 
         /// <summary>
         /// Returns the stored reuse flag only when the same credentials are entered again. Any
-        /// change in host, username or password records a copy of the new credentials and forces a
-        /// fresh login.
+        /// change in host, username or password records a copy of the new credentials, clears the
+        /// flag and forces a fresh login.
         /// </summary>
         private bool ReuseExisting2FactorAuthenticationCode(LoginCredentialsInfo enteredLoginInfo)
         {
@@ -725,6 +726,7 @@ namespace SolroZo.Outlook.UI.Forms
             // A copy is kept so later edits to the entered object cannot make the comparison above
             // match wrongly.
             _lastEnteredLoginCredentials = enteredLoginInfo.CopyCredentials();
+            _reuseExisting2FactorAuthenticationCode = false;
             return false;
         }
 

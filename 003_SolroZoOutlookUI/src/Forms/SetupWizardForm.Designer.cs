@@ -136,7 +136,7 @@ namespace SolroZo.Outlook.UI.Forms
             tabControl.SelectedIndex = 0;
             tabControl.Size = new Size(400, 290);
             tabControl.TabIndex = 0;
-            tabControl.TabIndexChanged += tabControl_TabIndexChanged;
+            tabControl.SelectedIndexChanged += tabControl_TabIndexChanged;
             // 
             // tabPage1
             // 

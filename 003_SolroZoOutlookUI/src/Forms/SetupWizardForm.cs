@@ -39,7 +39,8 @@ namespace SolroZo.Outlook.UI.Forms
 
             // Scales the 8.25 pt base font by 96/DpiX before the designer layout runs. At 144 DPI
             // this gives 8.25 * 96 / 144 = 5.5 pt, and at 96 DPI it stays 8.25 pt.
-            Font = new Font(Font.Name, 8.25f * 96f / CreateGraphics().DpiX, Font.Style, Font.Unit, Font.GdiCharSet, Font.GdiVerticalFont);
+            using (Graphics graphics = CreateGraphics())
+                Font = new Font(Font.Name, 8.25f * 96f / graphics.DpiX, Font.Style, Font.Unit, Font.GdiCharSet, Font.GdiVerticalFont);
 
             InitializeComponent();
             InitializeComponentTitles();
@@ -184,10 +185,17 @@ namespace SolroZo.Outlook.UI.Forms
         }
 
         /// <summary>
-        /// The forced secure-share policy is applied before the share page is shown.
+        /// The forced secure-share policy is applied before the share page is shown. A login that
+        /// did not succeed is handled as a connection test's reply: an error box, or the code page.
         /// </summary>
         private void GoToTheNextTab(ServiceReply reply)
         {
+            if (reply.Status != ServiceStatus.Success)
+            {
+                TestConnectionCallback(reply);
+                return;
+            }
+
             var forceSecureShare = _policyManager.ForceSecureShare();
             setupShareSettingsControl.ForceSecureShare(forceSecureShare, _registry);
 
@@ -239,15 +247,21 @@ namespace SolroZo.Outlook.UI.Forms
 
         private void tabControl_TabIndexChanged(object sender, System.EventArgs args)
         {
-            switch (tabControl.TabIndex)
+            switch (tabControl.SelectedIndex)
             {
                 case 0:
                     AcceptButton = btnNextTab1;
                     break;
                 case 1:
-                    AcceptButton = btnNextTab2;
+                    AcceptButton = btnAuthCodePageNext;
                     break;
                 case 2:
+                    AcceptButton = btnNextTab2;
+                    break;
+                case 3:
+                    AcceptButton = btnNextTab3;
+                    break;
+                case 4:
                     AcceptButton = btnFinish;
                     break;
             }

@@ -5,10 +5,11 @@ namespace SolroZo.Outlook.UI.Utils
 {
 	public static class ExtensionMethods
 	{
-		public static void UpdateFont(this Font font, float dpiX)
+		public static void UpdateFont(this Control control, float dpiX)
 		{
+			Font font = control.Font;
 			// The size is 11 scaled by 72/dpiX, for example 11*72/96 = 8.25 at 96 DPI.
-			font = new Font(font.Name, 11*(float)72/dpiX, font.Style, font.Unit, font.GdiCharSet, font.GdiVerticalFont);
+			control.Font = new Font(font.Name, 11*(float)72/dpiX, font.Style, font.Unit, font.GdiCharSet, font.GdiVerticalFont);
 		}
 
 		/// <summary>
@@ -23,7 +24,8 @@ namespace SolroZo.Outlook.UI.Utils
 				if (control is ContainerControl && control != containerControl)
 				{
 					ContainerControl contCtrl = control as ContainerControl;
-					UpdateFont(contCtrl.Font, containerControl.CreateGraphics().DpiX);
+					using (Graphics graphics = containerControl.CreateGraphics())
+						UpdateFont(contCtrl, graphics.DpiX);
 
 					UpdateContainers(contCtrl);
 				}
