@@ -80,7 +80,7 @@ namespace SolroZo.Common.Implementations
 				long value;
 				return long.TryParse(_registry.GetValue("UploadRootId"), NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out value)
 					? value
-					: (long?)null;
+					: null;
 			}
 			set { _registry.SetValue("UploadRootId", value.HasValue ? value.Value.ToString(CultureInfo.InvariantCulture) : string.Empty); }
 		}

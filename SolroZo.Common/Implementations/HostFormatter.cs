@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Net;
 using SolroZo.Common.Abstractions;
 
 namespace SolroZo.Common.Implementations
@@ -25,7 +26,7 @@ namespace SolroZo.Common.Implementations
 
 			UriBuilder builder = new UriBuilder(uri);
 			int portNumber;
-			if (int.TryParse(port, NumberStyles.None, CultureInfo.InvariantCulture, out portNumber) && portNumber > 0 && portNumber <= 65535)
+			if (int.TryParse(port, NumberStyles.None, CultureInfo.InvariantCulture, out portNumber) && portNumber > 0 && portNumber <= IPEndPoint.MaxPort)
 			{
 				builder.Port = portNumber;
 			}

@@ -20,7 +20,7 @@ namespace SolroZo.Common.Implementations
 			_control = new Control();
 			// Reading Handle creates the window on this thread; CreateControl would not for a
 			// control that is never shown.
-			IntPtr handle = _control.Handle;
+			_ = _control.Handle;
 		}
 
 		public bool InvokeRequired => _control.InvokeRequired;

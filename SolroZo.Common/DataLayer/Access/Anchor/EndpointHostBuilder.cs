@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Net;
 using SolroZo.Common.Abstractions;
 
 namespace SolroZo.DataLayer.Access.Anchor
@@ -39,7 +40,7 @@ namespace SolroZo.DataLayer.Access.Anchor
 		{
 			UriBuilder builder = new UriBuilder(host);
 			int port;
-			if (builder.Uri.IsDefaultPort && int.TryParse(_registry.GetValue("Port"), NumberStyles.None, CultureInfo.InvariantCulture, out port) && port > 0 && port <= 65535)
+			if (builder.Uri.IsDefaultPort && int.TryParse(_registry.GetValue("Port"), NumberStyles.None, CultureInfo.InvariantCulture, out port) && port > 0 && port <= IPEndPoint.MaxPort)
 			{
 				builder.Port = port;
 			}
