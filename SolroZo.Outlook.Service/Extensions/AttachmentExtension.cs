@@ -1,6 +1,7 @@
 using SolroZo.Common.Abstractions;
 using System;
 using SolroZo.Common;
+using SolroZo.Outlook.Service.ServiceUtils;
 
 
 namespace SolroZo.Outlook.Service.Extensions
@@ -24,7 +25,7 @@ namespace SolroZo.Outlook.Service.Extensions
         {
             string isSolroZo;
             // A missing or unreadable property leaves the value null, so this reads as false.
-            comAttachment.TryGetProperty("http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/IsSolroZo",
+            comAttachment.TryGetProperty(Properties.IsSolroZoProperty,
                 out isSolroZo, logger);
             return isSolroZo == "YES";
         }
@@ -34,7 +35,7 @@ namespace SolroZo.Outlook.Service.Extensions
         {
             string isLocalAttachment;
             comAttachment.TryGetProperty(
-                "http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/IsLocalAttachment",
+                Properties.IsLocalAttachmentProperty,
                 out isLocalAttachment, logger);
             return isLocalAttachment == "YES";
         }
@@ -59,12 +60,12 @@ namespace SolroZo.Outlook.Service.Extensions
                     break;
                 case AnchorAttachmentType.Local:
                     setResult = comAttachment.TrySetProperty(
-                        "http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/IsLocalAttachment",
+                        Properties.IsLocalAttachmentProperty,
                          "YES", logger);
                     if (setResult)
                     {
                         setResult = comAttachment.TrySetProperty(
-                            "http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/IsSolroZo",
+                            Properties.IsSolroZoProperty,
                             "NO", logger);
 
                         if (!setResult)
@@ -75,12 +76,12 @@ namespace SolroZo.Outlook.Service.Extensions
                     break;
                 case AnchorAttachmentType.Cloud:
                     setResult = comAttachment.TrySetProperty(
-                        "http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/IsSolroZo",
+                        Properties.IsSolroZoProperty,
                          "YES", logger);
                     if (setResult)
                     {
                         setResult = comAttachment.TrySetProperty(
-                            "http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/IsLocalAttachment",
+                            Properties.IsLocalAttachmentProperty,
                             "NO", logger);
 
                         if (!setResult)
@@ -101,14 +102,14 @@ namespace SolroZo.Outlook.Service.Extensions
                     // from being removed.
                     try
                     {
-                        comPropertyAccessor.DeleteProperty("http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/IsLocalAttachment");
+                        comPropertyAccessor.DeleteProperty(Properties.IsLocalAttachmentProperty);
                     }
                     catch (Exception)
                     {
                     }
                     try
                     {
-                        comPropertyAccessor.DeleteProperty("http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/IsSolroZo");
+                        comPropertyAccessor.DeleteProperty(Properties.IsSolroZoProperty);
                     }
                     catch (Exception)
                     {
@@ -130,7 +131,7 @@ namespace SolroZo.Outlook.Service.Extensions
 
             // A property that is absent or fails to read gives the caller's default instead of
             // null.
-            if (!comAttachment.TryGetProperty("http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/NodeRepresentation", out value,
+            if (!comAttachment.TryGetProperty(Properties.NodeRepresentationProperty, out value,
                 logger))
             {
                 value = defaultValue;
@@ -141,7 +142,7 @@ namespace SolroZo.Outlook.Service.Extensions
         public static bool SetNodeRepresentation(this Outlook.Attachment comAttachment, ILogger logger, string value)
         {
             return comAttachment.TrySetProperty(
-                    "http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/NodeRepresentation", value, logger
+                    Properties.NodeRepresentationProperty, value, logger
                 );
         }
 
@@ -149,7 +150,7 @@ namespace SolroZo.Outlook.Service.Extensions
         {
             string value;
 
-            if (!comAttachment.TryGetProperty("http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/NodeShareSettings", out value,
+            if (!comAttachment.TryGetProperty(Properties.NodeShareSettingsProperty, out value,
                 logger))
             {
                 value = defaultValue;
@@ -160,7 +161,7 @@ namespace SolroZo.Outlook.Service.Extensions
         public static bool SetNodeShareSettings(this Outlook.Attachment comAttachment, ILogger logger, string value)
         {
             return comAttachment.TrySetProperty(
-                    "http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/NodeShareSettings", value, logger
+                    Properties.NodeShareSettingsProperty, value, logger
                 );
         }
 
@@ -168,7 +169,7 @@ namespace SolroZo.Outlook.Service.Extensions
         {
             string value;
 
-            if (!comAttachment.TryGetProperty("http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/FilePath", out value,
+            if (!comAttachment.TryGetProperty(Properties.FilePathProperty, out value,
                 logger))
             {
                 value = defaultValue;
@@ -179,7 +180,7 @@ namespace SolroZo.Outlook.Service.Extensions
         public static bool SetFilePath(this Outlook.Attachment comAttachment, ILogger logger, string value)
         {
             return comAttachment.TrySetProperty(
-                    "http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/FilePath", value, logger
+                    Properties.FilePathProperty, value, logger
                 );
         }
 
@@ -187,7 +188,7 @@ namespace SolroZo.Outlook.Service.Extensions
         {
             string value;
 
-            if (!comAttachment.TryGetProperty("http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/TempFilePath", out value,
+            if (!comAttachment.TryGetProperty(Properties.TempFilePathProperty, out value,
                 logger))
             {
                 value = defaultValue;
@@ -197,14 +198,14 @@ namespace SolroZo.Outlook.Service.Extensions
         public static bool SetTempFilePath(this Outlook.Attachment comAttachment, ILogger logger, string value)
         {
             return comAttachment.TrySetProperty(
-                        "http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/TempFilePath", value, logger
+                        Properties.TempFilePathProperty, value, logger
                     );
         }
 
         public static bool GetDeleteSource(this Outlook.Attachment comAttachment, ILogger logger, bool defaultValue = false)
         {
             string deleteSource;
-            if (!comAttachment.TryGetProperty("http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/DeleteSource", out deleteSource,
+            if (!comAttachment.TryGetProperty(Properties.DeleteSourceProperty, out deleteSource,
                 logger))
             {
                 return defaultValue;
@@ -216,7 +217,7 @@ namespace SolroZo.Outlook.Service.Extensions
 
         public static bool SetDeleteSource(this Outlook.Attachment comAttachment, ILogger logger, bool value)
         {
-            return comAttachment.TrySetProperty("http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/DeleteSource", value ? "1" : "0", logger);
+            return comAttachment.TrySetProperty(Properties.DeleteSourceProperty, value ? "1" : "0", logger);
         }
 
         public static string GetEmbeddedAttachment(this Outlook.Attachment comAttachment, ILogger logger, string defaultValue = null)
@@ -224,7 +225,7 @@ namespace SolroZo.Outlook.Service.Extensions
             string result;
             // This is a standard MAPI proptag in string form, as opposed to the add-in's own named
             // string properties.
-            if (!comAttachment.TryGetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", out result, logger))
+            if (!comAttachment.TryGetProperty(Properties.EmbeddedAttachmentProperty, out result, logger))
             {
                 return defaultValue;
             }
@@ -233,7 +234,7 @@ namespace SolroZo.Outlook.Service.Extensions
 
         public static bool SetEmbeddedAttachment(this Outlook.Attachment comAttachment, ILogger logger, string value)
         {
-            return comAttachment.TrySetProperty("http://schemas.microsoft.com/mapi/proptag/0x3712001E", value, logger);
+            return comAttachment.TrySetProperty(Properties.EmbeddedAttachmentProperty, value, logger);
         }
 
         /// <summary>
@@ -273,10 +274,10 @@ namespace SolroZo.Outlook.Service.Extensions
         /// The temp path is written only when one is given, so an existing value is kept when this
         /// is called without it.
         /// </summary>
-        public static void SetSolroZoProperties(this Outlook.Attachment comAttachment, ILogger logger, string nodeReperesentationId, string serializedShareSettings, string tempFilePath = null)
+        public static void SetSolroZoProperties(this Outlook.Attachment comAttachment, ILogger logger, string nodeRepresentationId, string serializedShareSettings, string tempFilePath = null)
         {
             comAttachment.SetAttachmentType(logger, AnchorAttachmentType.Cloud);
-            comAttachment.SetNodeRepresentation(logger, nodeReperesentationId);
+            comAttachment.SetNodeRepresentation(logger, nodeRepresentationId);
             comAttachment.SetNodeShareSettings(logger, serializedShareSettings);
             if (!string.IsNullOrEmpty(tempFilePath))
             {
@@ -327,14 +328,14 @@ namespace SolroZo.Outlook.Service.Extensions
                 {
                     int value;
                     //return if the hidden attach RTF property is set
-                    return comAttachment.TryGetProperty<int>("http://schemas.microsoft.com/mapi/proptag/0x37050003", out value, logger) && value == 6;
+                    return comAttachment.TryGetProperty<int>(Properties.AttachMethodProperty, out value, logger) && value == 6;
                 }
                 //http://msdn.microsoft.com/en-us/library/cc765907.aspx
                 else if (comMailItem.BodyFormat == Outlook.OlBodyFormat.olFormatHTML)
                 {
                     int attachValue;
                     //return if the hidden attach HTML property is set 
-                    return comAttachment.TryGetProperty<int>("http://schemas.microsoft.com/mapi/proptag/0x37140003", out attachValue, logger) && (attachValue & 4) == 4;
+                    return comAttachment.TryGetProperty<int>(Properties.AttachFlagsProperty, out attachValue, logger) && (attachValue & 4) == 4;
                 }
             }
             finally

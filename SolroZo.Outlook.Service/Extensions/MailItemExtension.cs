@@ -1,6 +1,7 @@
 using SolroZo.Common.Abstractions;
 using System;
 using SolroZo.Common;
+using SolroZo.Outlook.Service.ServiceUtils;
 
 namespace SolroZo.Outlook.Service.Extensions
 {
@@ -12,7 +13,7 @@ namespace SolroZo.Outlook.Service.Extensions
         {
             string value;
 
-            if (!comItem.TryGetProperty("http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/SSMailItemID", out value,
+            if (!comItem.TryGetProperty(Properties.SSMailItemIDProperty, out value,
                 logger))
             {
                 value = defaultValue;
@@ -23,7 +24,7 @@ namespace SolroZo.Outlook.Service.Extensions
         public static bool SetItemID(this Outlook.MailItem comItem, ILogger logger, string value)
         {
             return comItem.TrySetProperty(
-                    "http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/SSMailItemID", value, logger
+                    Properties.SSMailItemIDProperty, value, logger
                 );
         }
 
@@ -32,7 +33,7 @@ namespace SolroZo.Outlook.Service.Extensions
         {
             string value;
 
-            if (!comItem.TryGetProperty("http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/Template", out value,
+            if (!comItem.TryGetProperty(Properties.TemplateProperty, out value,
                 logger))
             {
                 value = defaultValue;
@@ -43,7 +44,7 @@ namespace SolroZo.Outlook.Service.Extensions
         public static bool SetTemplatePath(this Outlook.MailItem comItem, ILogger logger, string value)
         {
             return comItem.TrySetProperty(
-                    "http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/Template", value, logger
+                    Properties.TemplateProperty, value, logger
                 );
         }
 
@@ -51,7 +52,7 @@ namespace SolroZo.Outlook.Service.Extensions
         {
             string value;
 
-            if (!comItem.TryGetProperty("http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/SenderName", out value,
+            if (!comItem.TryGetProperty(Properties.SenderNameProperty, out value,
                 logger))
             {
                 value = defaultValue;
@@ -62,7 +63,7 @@ namespace SolroZo.Outlook.Service.Extensions
         public static bool SetSenderName(this Outlook.MailItem comItem, ILogger logger, string value)
         {
             return comItem.TrySetProperty(
-                    "http://schemas.microsoft.com/mapi/string/{b0c87e6a-1801-4b37-98b7-55d959f9faf0}/SenderName", value, logger
+                    Properties.SenderNameProperty, value, logger
                 );
         }
 
