@@ -1378,8 +1378,8 @@ namespace SolroZo.Outlook.AddIn
 			using (new MethodLogger(_logger, "Connecter.ShowErrorMessage()"))
 				{
 				var message = outlookReply.Result;
-				var messageId = outlookReply.MesageId;
-				var messageSubject = outlookReply.MesageSubject;
+				var messageId = outlookReply.MessageId;
+				var messageSubject = outlookReply.MessageSubject;
 
 				this._logger.DebugFormat("Display error message: '{0}'", message);
 				MessageBox.Show(message, Resources.Resources.ErrorMsgCaption, MessageBoxButtons.OK,

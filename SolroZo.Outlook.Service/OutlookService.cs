@@ -201,7 +201,7 @@ namespace SolroZo.Outlook.Service
         //thread safety
         public string GetNodeRepresentation(string reprId)
         {
-            using(MethodLogger logger = new MethodLogger(_logger, "OutlookService.GetNodeRepresentation()"))
+            using(new MethodLogger(_logger, "OutlookService.GetNodeRepresentation()"))
             {
                 lock (_nodeRepresentationLocker)
                 {
@@ -215,7 +215,7 @@ namespace SolroZo.Outlook.Service
         //thread safety
         public void SetNodeRepresentation(string reprId, string value)
         {
-            using(MethodLogger logger = new MethodLogger(_logger, "OutlookService.SetNodeRepresentation()"))
+            using(new MethodLogger(_logger, "OutlookService.SetNodeRepresentation()"))
             {
                 lock (_nodeRepresentationLocker)
                 {
@@ -226,7 +226,7 @@ namespace SolroZo.Outlook.Service
 
         public void RemoveNodeRepresentation(string reprId)
         {
-            using(MethodLogger logger = new MethodLogger(_logger, "OutlookService.RemoveNodeRepresentation()"))
+            using(new MethodLogger(_logger, "OutlookService.RemoveNodeRepresentation()"))
             {
                 lock (_nodeRepresentationLocker)
                 {
@@ -250,7 +250,7 @@ namespace SolroZo.Outlook.Service
          */
         public void Shutdown()
         {
-            using(MethodLogger logger = new MethodLogger(_logger, "OutlookService.Shutdown()"))
+            using(new MethodLogger(_logger, "OutlookService.Shutdown()"))
             {
                 lock (_asyncTaskMutex)
                 {
@@ -291,7 +291,7 @@ namespace SolroZo.Outlook.Service
             {
                 // Copied to a local so a handler removed on another thread between the check and
                 // the call cannot cause a null invocation.
-                var handler = (AccessTokenRefreshedHandler)AccessTokenRefreshed;
+                var handler = AccessTokenRefreshed;
 
                 if (handler != null)
                 {
@@ -667,16 +667,16 @@ namespace SolroZo.Outlook.Service
             }
         }
 
-        private string ReplaceIllegalFileCharacters(string filePath, char symbol)
+        private string ReplaceIllegalFileCharacters(string fileName, char symbol)
         {
             using(new MethodLogger(_logger, "OutlookService.ReplaceIllegalFileCharacters()"))
             {
                 char[] invalidChars = Path.GetInvalidFileNameChars();
                 // Each invalid character is replaced one for one, so the length does not change.
                 foreach(char c in invalidChars)
-                    filePath = filePath.Replace(c, symbol);
+                    fileName = fileName.Replace(c, symbol);
 
-                return filePath;
+                return fileName;
             }
         }
 
@@ -703,8 +703,8 @@ namespace SolroZo.Outlook.Service
                                 try
                                 {
                                     var reprId = comAttachment.GetNodeRepresentation(_logger);
-                                    var node = GetNodeRepresentation(reprId);
-                                    var deserNode = _serializer.Deserialize(node, nodeRepresentation.GetType()) as INodeRepresentation;
+                                    var serializedNode = GetNodeRepresentation(reprId);
+                                    var deserNode = _serializer.Deserialize(serializedNode, nodeRepresentation.GetType()) as INodeRepresentation;
                                     // An existing solrozo with the same ReferenceUri
                                     // makes the whole call a no-op, so attaching the same node
                                     // twice adds it once. One whose node this instance does not
@@ -934,7 +934,7 @@ namespace SolroZo.Outlook.Service
             {
                 return new Guard(
                 delegate {
-                    using(MethodLogger logger = new MethodLogger(_logger, "OutlookService.InternalAttachmentAddGuard(entry-callback)"))
+                    using(new MethodLogger(_logger, "OutlookService.InternalAttachmentAddGuard(entry-callback)"))
                     {
                         lock (_internallyAddedAttachmentNames)
                         {
@@ -946,7 +946,7 @@ namespace SolroZo.Outlook.Service
                     }
                 },
                 delegate {
-                    using(MethodLogger logger = new MethodLogger(_logger, "OutlookService.InternalAttachmentAddGuard(exit-callback)"))
+                    using(new MethodLogger(_logger, "OutlookService.InternalAttachmentAddGuard(exit-callback)"))
                     {
                         lock (_internallyAddedAttachmentNames)
                         {
@@ -1040,8 +1040,8 @@ namespace SolroZo.Outlook.Service
                             AddressEntries entries = comAddress.Members;
                             try
                             {
-                                int memebersCount = entries.Count;
-                                for (int i = 1; i <= memebersCount; i++)
+                                int membersCount = entries.Count;
+                                for (int i = 1; i <= membersCount; i++)
                                 {
                                     AddressEntry memberEntry = entries[i];
                                     try
@@ -1082,7 +1082,7 @@ namespace SolroZo.Outlook.Service
 
         public async Task ProcessSolroZosAsync(MailItem comItem, List<RecipientSharePermissions> recipients, Action<OutlookServiceReply<string>> callback)
         {
-            using(MethodLogger logger = new MethodLogger(_logger, "OutlookService.ProcessSolroZosAsync()"))
+            using(new MethodLogger(_logger, "OutlookService.ProcessSolroZosAsync()"))
             {
                 string mailSubject = comItem.Subject;
                 string mailItemId = comItem.GetItemID(_logger, String.Empty);
@@ -1150,8 +1150,7 @@ namespace SolroZo.Outlook.Service
                     // without blocking, and comItem is deleted before the failure is reported.
                     comItem.RemoveSolroZos(_logger);
 
-                    MailItem mailItem = comItem as MailItem;
-                    mailItem.Display(false);
+                    comItem.Display(false);
                     comItem.Delete();
 
                     callback(new OutlookServiceReply<string>(ServiceStatus.Failure,
@@ -1168,7 +1167,7 @@ namespace SolroZo.Outlook.Service
 
         private void DeleteSource(Microsoft.Office.Interop.Outlook.Attachment comAttachment)
         {
-            using(MethodLogger logger = new MethodLogger(_logger, "OutlookService.DeleteSource()"))
+            using(new MethodLogger(_logger, "OutlookService.DeleteSource()"))
             {
                 try
                 {
@@ -1201,7 +1200,7 @@ namespace SolroZo.Outlook.Service
 
         private async Task ConvertLocalToSolroZoAsync(Microsoft.Office.Interop.Outlook.Attachment comAttachment)
         {
-            using(MethodLogger logger = new MethodLogger(_logger, "OutlookService.ConvertLocalToSolroZoAsync()"))
+            using(new MethodLogger(_logger, "OutlookService.ConvertLocalToSolroZoAsync()"))
             {
                 // Get the root id of the current authenticated user 
                 IToken token = _distributedCache.Get<IToken>("Service_Token");
@@ -1222,11 +1221,11 @@ namespace SolroZo.Outlook.Service
                 }
 
                 // get user workspace
-                OperationResponse<IUserInfo> workspace = _cloud.GetUserInfoResponse(token);
+                OperationResponse<IUserInfo> userInfoResponse = _cloud.GetUserInfoResponse(token);
                 FileInfo fi = new FileInfo(filePath);
 
                 // check space availability
-                if (workspace.Result.Quota.Usage + fi.Length > workspace.Result.Quota.Limit)
+                if (userInfoResponse.Result.Quota.Usage + fi.Length > userInfoResponse.Result.Quota.Limit)
                 {
                     throw new FileUploadException(string.Format("File '{0}' could not be uploaded to the cloud as there is not enough space left in your account.", filePath));
                 }
@@ -1273,13 +1272,13 @@ namespace SolroZo.Outlook.Service
         {
             // A configured upload root overrides the account root. Without one, an extra
             // GetUserInfoResponse call is made to fetch the account root.
-            long? usedId = _attachmentPolicyManager.UploadRootId;
-            if (!usedId.HasValue)
+            long? uploadRootId = _attachmentPolicyManager.UploadRootId;
+            if (!uploadRootId.HasValue)
             {
                 return GetRoot(token);
             }
 
-            return usedId.Value;
+            return uploadRootId.Value;
         }
 
         private string GetCurrentShareSettings(Microsoft.Office.Interop.Outlook.Attachment comAttachment)
@@ -1420,7 +1419,7 @@ namespace SolroZo.Outlook.Service
         {
             using (new MethodLogger(_logger, "OutlookService.HasSecureShareOption()"))
             {
-                var secureShareSettings = _nodeShareSettingsFactory.Create();
+                var defaultShareSettings = _nodeShareSettingsFactory.Create();
                 var @default = _nodeFactory.Create();
                 Microsoft.Office.Interop.Outlook.Attachments comAttachments = comItem.Attachments;
                 try
@@ -1435,13 +1434,13 @@ namespace SolroZo.Outlook.Service
                             // A failure reading or deserializing one attachment's data skips that
                             // attachment silently.
                             var nodeSettings = comAttachment.GetNodeShareSettings(_logger);
-                            var settings = _serializer.Deserialize(nodeSettings, secureShareSettings.GetType()) as INodeShareSettings;
+                            var settings = _serializer.Deserialize(nodeSettings, defaultShareSettings.GetType()) as INodeShareSettings;
                             if (settings == null || !settings.SecureShare)
                                 continue;
 
-                            var representation = comAttachment.GetNodeRepresentation(_logger);
-                            var val = GetNodeRepresentation(representation);
-                            var representationObject = _serializer.Deserialize(val, @default.GetType()) as INodeRepresentation;
+                            var repId = comAttachment.GetNodeRepresentation(_logger);
+                            var serializedRep = GetNodeRepresentation(repId);
+                            var representationObject = _serializer.Deserialize(serializedRep, @default.GetType()) as INodeRepresentation;
                             // Only a secure share on a folder counts; secure shares on files do
                             // not.
                             if (representationObject != null && representationObject.Type == NodeRepresentationType.Folder)
@@ -1482,7 +1481,7 @@ namespace SolroZo.Outlook.Service
                 secureShareExist = false;
                 Dictionary<string, string> updatedAttachNames = new Dictionary<string, string>();
                 INodeRepresentation @default = this._nodeFactory.Create();
-                INodeShareSettings getAllShareSettings = this._nodeShareSettingsFactory.Create();
+                INodeShareSettings defaultShareSettings = this._nodeShareSettingsFactory.Create();
                 var token = this._distributedCache.Get<IToken>("Service_Token");
                 List<IShareLinkContent> shareLinksContents = new List<IShareLinkContent>();
                 foreach (Microsoft.Office.Interop.Outlook.Attachment attachment in attachments)
@@ -1505,7 +1504,7 @@ namespace SolroZo.Outlook.Service
                     }
 
                     string nodeSettings = attachment.GetNodeShareSettings(this._logger);
-                    var shareSettings = this._serializer.Deserialize(nodeSettings, getAllShareSettings.GetType()) as INodeShareSettings;
+                    var shareSettings = this._serializer.Deserialize(nodeSettings, defaultShareSettings.GetType()) as INodeShareSettings;
 
                     Boolean includeLink = true;
 
@@ -1533,30 +1532,30 @@ namespace SolroZo.Outlook.Service
                             // attachment.
                             var subscribers = new List<MailAddress>();
 
-                            Microsoft.Office.Interop.Outlook.Recipients recipientsComink = comItem.Recipients;
+                            Microsoft.Office.Interop.Outlook.Recipients comRecipients = comItem.Recipients;
                             try
                             {
-                                int recipientsComCount = recipientsComink.Count;
+                                int recipientsComCount = comRecipients.Count;
                                 for (int recipInd = 1; recipInd <= recipientsComCount; recipInd++)
                                 {
-                                    Microsoft.Office.Interop.Outlook.Recipient recpComItem = recipientsComink[recipInd];
+                                    Microsoft.Office.Interop.Outlook.Recipient comRecipient = comRecipients[recipInd];
                                     AddressEntry comAddress = null;
                                     try
                                     {
-                                        comAddress = recpComItem.AddressEntry;
+                                        comAddress = comRecipient.AddressEntry;
                                         this.ProcessAddressEntry(comAddress, ref subscribers);
                                         continue;
                                     }
                                     finally
                                     {
                                         COMReleaser.TryToReleaseComObject(ref comAddress, _logger);
-                                        COMReleaser.TryToReleaseComObject(ref recpComItem, _logger);
+                                        COMReleaser.TryToReleaseComObject(ref comRecipient, _logger);
                                     }
                                 }
                             }
                             finally
                             {
-                                COMReleaser.TryToReleaseComObject(ref recipientsComink, _logger);
+                                COMReleaser.TryToReleaseComObject(ref comRecipients, _logger);
                             }
 
                             requestParams.Subscribers = subscribers;
@@ -1610,9 +1609,9 @@ namespace SolroZo.Outlook.Service
 
         private void ProcessAllAttachmentsInSingleEMail(List<IShareLinkContent> shareLinksContents, string secureToken)
         {
-            using (MethodLogger logger = new MethodLogger(this._logger, "OutlookService.ProcessAllAttachmentsInSingleEMail()"))
+            using (new MethodLogger(this._logger, "OutlookService.ProcessAllAttachmentsInSingleEMail()"))
             {
-                Dictionary<string, List<string>> recepientsHashes = new Dictionary<string, List<string>>();
+                Dictionary<string, List<string>> recipientsHashes = new Dictionary<string, List<string>>();
                 foreach (IShareLinkContent shareLinkContent in shareLinksContents)
                 {
                     foreach (ISubscriberHashContent hash in shareLinkContent.SubscriberHashes)
@@ -1620,23 +1619,23 @@ namespace SolroZo.Outlook.Service
                         // Hashes are grouped by recipient email across all secure links, so each
                         // recipient gets one send that lists every link they received. Two secure
                         // attachments and three recipients give three sends of two hashes each.
-                        if (!recepientsHashes.ContainsKey(hash.Email))
-                            recepientsHashes.Add(hash.Email, new List<String>());
+                        if (!recipientsHashes.ContainsKey(hash.Email))
+                            recipientsHashes.Add(hash.Email, new List<String>());
 
-                        recepientsHashes[hash.Email].Add(hash.Hash);
+                        recipientsHashes[hash.Email].Add(hash.Hash);
                     }
                 }
 
-                IShareLinkContent someShareLink = shareLinksContents.FirstOrDefault();
+                IShareLinkContent firstShareLink = shareLinksContents.FirstOrDefault();
                 // With no secure links the list is empty and nothing is sent.
-                if (someShareLink != null)
+                if (firstShareLink != null)
                 {
-                    Uri shareLinkUri = new Uri(someShareLink.Url);
+                    Uri shareLinkUri = new Uri(firstShareLink.Url);
                     // Only the scheme, host and port of the first link are kept, and every
                     // recipient's send uses that base.
                     UriBuilder baseUrl = new UriBuilder(shareLinkUri.Scheme, shareLinkUri.Host, shareLinkUri.Port);
 
-                    foreach (var pair in recepientsHashes)
+                    foreach (var pair in recipientsHashes)
                     {
                         var email = pair.Key;
                         var hashes = pair.Value;
@@ -1693,10 +1692,10 @@ namespace SolroZo.Outlook.Service
                 {
                     AttachRepresentation(comItem, nodeRepresentation, nodeShareSettings);
                 }
-                catch (Exception ioe)
+                catch (Exception ex)
                 {
-                    _logger.Error(() => "Failed attaching a Synced Tool URI", ioe);
-                    return new ServiceReply(ServiceStatus.Failure, ioe.ToString());
+                    _logger.Error(() => "Failed attaching a Synced Tool URI", ex);
+                    return new ServiceReply(ServiceStatus.Failure, ex.ToString());
                 }
 
                 return new ServiceReply(ServiceStatus.Success, string.Empty);
@@ -1717,10 +1716,10 @@ namespace SolroZo.Outlook.Service
                     _logger.DebugFormat("----Mail item subject: '{0}'", comItem.Subject);
                     AttachLocalFile(comItem, fileName, nodeShareSettings, deleteSource);
                 }
-                catch(Exception ioe)
+                catch(Exception ex)
                 {
-                    _logger.Error(() => "Failed attaching a Local File", ioe);
-                    return new ServiceReply(ServiceStatus.Failure, ioe.ToString());
+                    _logger.Error(() => "Failed attaching a Local File", ex);
+                    return new ServiceReply(ServiceStatus.Failure, ex.ToString());
                 }
 
                 return new ServiceReply(ServiceStatus.Success, string.Empty);
@@ -1803,8 +1802,8 @@ namespace SolroZo.Outlook.Service
 
                         try
                         {
-                            ServiceReply<INodeRepresentation> node = GetRepresentation(refresh);
-                            callback(node);
+                            ServiceReply<INodeRepresentation> reply = GetRepresentation(refresh);
+                            callback(reply);
                         }
                         finally
                         {
@@ -1828,8 +1827,8 @@ namespace SolroZo.Outlook.Service
 
                         try
                         {
-                            ServiceReply<INodeRepresentation> node = GetRepresentation(itemUri, refresh);
-                            callback(node, itemUri);
+                            ServiceReply<INodeRepresentation> reply = GetRepresentation(itemUri, refresh);
+                            callback(reply, itemUri);
                         }
                         finally
                         {

@@ -92,12 +92,12 @@ namespace SolroZo.Outlook.Service.Responses
     {
         internal OutlookServiceReply(ServiceStatus status, string message, string messageId, string messageSubject, T result) : base(status, message, result)
         {
-            MesageId = messageId;
-            MesageSubject = messageSubject;
+            MessageId = messageId;
+            MessageSubject = messageSubject;
         }
 
-        public string MesageId { get; private set; }
+        public string MessageId { get; private set; }
 
-        public string MesageSubject { get; private set; }
+        public string MessageSubject { get; private set; }
     }
 }
