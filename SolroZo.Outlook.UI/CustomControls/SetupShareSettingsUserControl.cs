@@ -119,18 +119,18 @@ namespace SolroZo.Outlook.UI.CustomControls
             toolTip.ReshowDelay = 500;
             toolTip.ShowAlways = true;
             toolTip.SetToolTip(this.chSecureShare, String.Format(global::SolroZo.Outlook.Resources.Resources.SecureShareToolTip, registry.GetValue("BrandingName", String.Empty), Environment.NewLine));
-            int tmp;
+            int storedValue;
 
             // ExpireShareAfter
-            tmp = int.Parse(registry.GetValue("ExpireShareAfter", "0"));
+            storedValue = int.Parse(registry.GetValue("ExpireShareAfter", "0"));
 
             // Setting Checked before Text matters: turning the box on runs
             // cbxExpireAfter_CheckedChanged, which writes "10", and the stored value must
             // overwrite that. A stored 0 means no expiry.
-            if (tmp != 0)
+            if (storedValue != 0)
             {
                 this.cbxExpireAfter.Checked = true;
-                this.tbxExpireAfter.Text = tmp.ToString();
+                this.tbxExpireAfter.Text = storedValue.ToString();
             }
             else
             {
@@ -139,15 +139,15 @@ namespace SolroZo.Outlook.UI.CustomControls
             }
 
             // DownloadLimit
-            tmp = int.Parse(registry.GetValue("DownloadLimit", "0"));
+            storedValue = int.Parse(registry.GetValue("DownloadLimit", "0"));
 
             // Same ordering as above. The designer starts this box checked, so when the stored
             // value is non-zero, CheckedChanged does not fire and only the Text assignment
             // applies.
-            if (tmp != 0)
+            if (storedValue != 0)
             {
                 this.cbxDownloadLimit.Checked = true;
-                this.tbxDownloadLimit.Text = tmp.ToString();
+                this.tbxDownloadLimit.Text = storedValue.ToString();
             }
             else
             {
@@ -180,7 +180,7 @@ namespace SolroZo.Outlook.UI.CustomControls
             if (this.cbxDownloadLimit.Checked)
             {
                 this.tbxDownloadLimit.Enabled = true;
-                this.tbxDownloadLimit.Text = 10.ToString();
+                this.tbxDownloadLimit.Text = "10";
             }
             else
             {
@@ -198,7 +198,7 @@ namespace SolroZo.Outlook.UI.CustomControls
             if (this.cbxExpireAfter.Checked)
             {
                 this.tbxExpireAfter.Enabled = true;
-                this.tbxExpireAfter.Text = 10.ToString();
+                this.tbxExpireAfter.Text = "10";
             }
             else
             {

@@ -5,5 +5,5 @@ namespace SolroZo.Outlook.UI.CustomControls
 	/// <summary>
 	/// Callback that takes a single tree node and returns nothing.
 	/// </summary>
-	public delegate void TreeNodeEventHandler(TreeNode tn);
+	public delegate void TreeNodeEventHandler(TreeNode node);
 }

@@ -113,11 +113,11 @@ namespace SolroZo.Outlook.UI.Forms
             if (reply.Status == ServiceStatus.Success)
             {
                 tvFolders.Nodes.Clear();
-                foreach (INodeRepresentation upnode in reply.Result.Children.List)
+                foreach (INodeRepresentation child in reply.Result.Children.List)
                 {
-                    if (upnode.Type == NodeRepresentationType.Folder)
+                    if (child.Type == NodeRepresentationType.Folder)
                     {
-                        var node = CreateNode(upnode);
+                        var node = CreateNode(child);
                         tvFolders.Nodes.Add(node);
                     }
                 }
@@ -129,7 +129,7 @@ namespace SolroZo.Outlook.UI.Forms
                 return;
             }
 
-            // Any status other than NotLogged or Success is reported as a connection failure.
+            // Any status other than AuthenticationRequired or Success is reported as a connection failure.
             MessageBox.Show("Unable to reach the server. Please check your connection and try again.", Resources.Resources.ErrorMsgCaption);
             tvFolders.Cursor = Cursors.Default;
         }

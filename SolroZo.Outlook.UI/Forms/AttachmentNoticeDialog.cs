@@ -73,8 +73,8 @@ namespace SolroZo.Outlook.UI.Forms
         public DialogResult ShowCustomDialog()
         {
             // Read at each show, so the caption follows the current registry value.
-            string braname = _registry.GetValue("BrandingName", String.Empty, false);
-            Text = String.Format(Resources.Resources.SecureShare_WizardCaption, braname);
+            string brandingName = _registry.GetValue("BrandingName", String.Empty, false);
+            Text = String.Format(Resources.Resources.SecureShare_WizardCaption, brandingName);
 
             return ShowDialog();
         }

@@ -299,7 +299,7 @@ namespace SolroZo.Outlook.UI.Forms
         /// <returns>Node for the local file system root</returns>
         private TreeNode GetLocalRoot()
         {
-            // With no Path and type LocalFileSystemFolder, this node gets no checkbox and is never
+            // With no Path and type LocalFolder, this node gets no checkbox and is never
             // reloaded on expand.
             var root = new NodeRepresentation
             {
@@ -348,7 +348,7 @@ namespace SolroZo.Outlook.UI.Forms
         private System.Windows.Forms.Button buttonAttach;
         private System.Windows.Forms.Button buttonCancel;
         private System.Windows.Forms.Button buttonClear;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label lblChooseShare;
         private SetupShareSettingsUserControl setupShareSettingsControl;
         private System.Windows.Forms.Panel pnlButtons;
         private System.Windows.Forms.CheckBox cbxAdvancedSettings;
@@ -381,7 +381,7 @@ namespace SolroZo.Outlook.UI.Forms
             this.buttonCancel = new System.Windows.Forms.Button();
             this.buttonAttach = new System.Windows.Forms.Button();
             this.buttonClear = new System.Windows.Forms.Button();
-            this.label1 = new System.Windows.Forms.Label();
+            this.lblChooseShare = new System.Windows.Forms.Label();
             this.pnlButtons = new System.Windows.Forms.Panel();
             this.cbxAdvancedSettings = new System.Windows.Forms.CheckBox();
             this.setupShareSettingsControl = new SolroZo.Outlook.UI.CustomControls.SetupShareSettingsUserControl();
@@ -583,14 +583,14 @@ namespace SolroZo.Outlook.UI.Forms
             this.buttonClear.UseVisualStyleBackColor = true;
             this.buttonClear.Click += new System.EventHandler(this.ButtonClear_Click);
             // 
-            // label1
+            // lblChooseShare
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(12, 6);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(146, 20);
-            this.label1.TabIndex = 20;
-            this.label1.Text = "Choose your share:";
+            this.lblChooseShare.AutoSize = true;
+            this.lblChooseShare.Location = new System.Drawing.Point(12, 6);
+            this.lblChooseShare.Name = "lblChooseShare";
+            this.lblChooseShare.Size = new System.Drawing.Size(146, 20);
+            this.lblChooseShare.TabIndex = 20;
+            this.lblChooseShare.Text = "Choose your share:";
             // 
             // pnlButtons
             // 
@@ -658,7 +658,7 @@ namespace SolroZo.Outlook.UI.Forms
             this.ClientSize = new System.Drawing.Size(481, 467);
             this.Controls.Add(this.cbxAdvancedSettings);
             this.Controls.Add(this.setupShareSettingsControl);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.lblChooseShare);
             this.Controls.Add(this.multiSelectTreeview);
             this.Controls.Add(this.pnlButtons);
             this.MaximizeBox = false;
@@ -818,10 +818,10 @@ namespace SolroZo.Outlook.UI.Forms
         /// <summary>
         /// Updates the checkboxes visibility.
         /// </summary>
-        /// <param name="tw">The tw.</param>
-        private void UpdateCheckboxesVisibility(TreeView tw)
+        /// <param name="treeView">The tree view.</param>
+        private void UpdateCheckboxesVisibility(TreeView treeView)
         {
-            foreach (TreeNode node in tw.Nodes)
+            foreach (TreeNode node in treeView.Nodes)
             {
                 this.UpdateCheckboxesVisibility(node);
             }
@@ -847,15 +847,14 @@ namespace SolroZo.Outlook.UI.Forms
 
         private bool isNodeSelectable(TreeNode node)
         {
-            // Any type not excluded here, including CloudFile, CloudFolder and LocalFile, keeps
+            // Any type not excluded here, including File, Folder and LocalFile, keeps
             // its checkbox. A node without a representation tag loses it.
-            return node.Tag is INodeRepresentation nr
-                   && nr.Type != NodeRepresentationType.SyncWorkspace
-                   && nr.Type != NodeRepresentationType.ShareWorkspace
-                   && nr.Type != NodeRepresentationType.Cloud
-                   && nr.Type != NodeRepresentationType.Cloud
-                   && nr.Type != NodeRepresentationType.TeamShares
-                   && nr.Type != NodeRepresentationType.LocalFolder;
+            return node.Tag is INodeRepresentation representation
+                   && representation.Type != NodeRepresentationType.SyncWorkspace
+                   && representation.Type != NodeRepresentationType.ShareWorkspace
+                   && representation.Type != NodeRepresentationType.Cloud
+                   && representation.Type != NodeRepresentationType.TeamShares
+                   && representation.Type != NodeRepresentationType.LocalFolder;
         }
 
         /// <summary>
@@ -1240,7 +1239,7 @@ namespace SolroZo.Outlook.UI.Forms
 
         private int GetNodeIconImageIndex(INodeRepresentation representation)
         {
-            // Every non-file type, including Root and Shared, gets the folder icon.
+            // Every non-file type, including Cloud and ShareWorkspace, gets the folder icon.
             if (representation.Type != NodeRepresentationType.File && representation.Type != NodeRepresentationType.LocalFile)
             {
                 return FolderImageIndex;

@@ -12,10 +12,10 @@ using SolroZo.Outlook.Service.Responses;
 using SolroZo.Outlook.UI.Interfaces;
 using SolroZo.Outlook.UI.Utils;
 
-using P = SolroZo.Outlook.Resources.Resources;
-
 namespace SolroZo.Outlook.UI.Forms
 {
+    using Resources = SolroZo.Outlook.Resources.Resources;
+
     /// <summary>
     /// Settings dialog for server login, default share options, attachment policy and upload
     /// folder. Changes are staged through SettingsSaver and written only when OK passes validation
@@ -27,15 +27,15 @@ namespace SolroZo.Outlook.UI.Forms
         private Button btnCancel;
         private Button btnOk;
         private TabControl tabControl;
-        private TabPage tabPage1;
-        private TabPage tabPage2;
-        private TabPage tabPage3;
+        private TabPage tabServerSettings;
+        private TabPage tabShareSettings;
+        private TabPage tabAbout;
         private PictureBox _aboutPictureBox;
         private Label _labelProductName;
         private CustomControls.SetupShareSettingsUserControl setupShareSettingsControl;
         private CustomControls.SetupServerSettingsUserControl setupServerSettingsControl;
         private Button btnTestServerSettings;
-        private Label label1;
+        private Label lblVersionCaption;
         private Label _labelProductVersion;
         private TabPage tabAttachmentPolicy;
         private GroupBox grBox;
@@ -65,7 +65,7 @@ namespace SolroZo.Outlook.UI.Forms
 
         /// <summary>
         /// One-shot timer of 120000 ms, so two minutes after a server asks for a second factor the
-        /// pending code is no longer reused. AutoReset is false, so each NeedsAuthentication reply
+        /// pending code is no longer reused. AutoReset is false, so each AuthenticationCodeRequired reply
         /// starts exactly one countdown.
         /// </summary>
         private System.Timers.Timer _2FactorAuthenticationCodeExpirationTimer = new System.Timers.Timer(120000) { AutoReset = false };
@@ -87,10 +87,10 @@ namespace SolroZo.Outlook.UI.Forms
             btnCancel = new Button();
             btnOk = new Button();
             tabControl = new TabControl();
-            tabPage1 = new TabPage();
+            tabServerSettings = new TabPage();
             btnTestServerSettings = new Button();
             setupServerSettingsControl = new CustomControls.SetupServerSettingsUserControl();
-            tabPage2 = new TabPage();
+            tabShareSettings = new TabPage();
             setupShareSettingsControl = new CustomControls.SetupShareSettingsUserControl();
             tabAttachmentPolicy = new TabPage();
             cbUseDefaultUploadFolder = new CheckBox();
@@ -104,18 +104,18 @@ namespace SolroZo.Outlook.UI.Forms
             rbAlways = new RadioButton();
             rbAutomatic = new RadioButton();
             lblAttpol = new Label();
-            tabPage3 = new TabPage();
-            label1 = new Label();
+            tabAbout = new TabPage();
+            lblVersionCaption = new Label();
             _labelProductVersion = new Label();
             _aboutPictureBox = new PictureBox();
             _labelProductName = new Label();
             tabControl.SuspendLayout();
-            tabPage1.SuspendLayout();
-            tabPage2.SuspendLayout();
+            tabServerSettings.SuspendLayout();
+            tabShareSettings.SuspendLayout();
             tabAttachmentPolicy.SuspendLayout();
             grBox.SuspendLayout();
             ((ISupportInitialize)numMB).BeginInit();
-            tabPage3.SuspendLayout();
+            tabAbout.SuspendLayout();
             ((ISupportInitialize)_aboutPictureBox).BeginInit();
             SuspendLayout();
             // 
@@ -153,10 +153,10 @@ namespace SolroZo.Outlook.UI.Forms
             // 
             // tabControl
             // 
-            tabControl.Controls.Add(tabPage1);
-            tabControl.Controls.Add(tabPage2);
+            tabControl.Controls.Add(tabServerSettings);
+            tabControl.Controls.Add(tabShareSettings);
             tabControl.Controls.Add(tabAttachmentPolicy);
-            tabControl.Controls.Add(tabPage3);
+            tabControl.Controls.Add(tabAbout);
             tabControl.Dock = DockStyle.Top;
             tabControl.Location = new System.Drawing.Point(0, 0);
             tabControl.Name = "tabControl";
@@ -164,17 +164,17 @@ namespace SolroZo.Outlook.UI.Forms
             tabControl.Size = new System.Drawing.Size(420, 233);
             tabControl.TabIndex = 32;
             // 
-            // tabPage1
+            // tabServerSettings
             // 
-            tabPage1.Controls.Add(btnTestServerSettings);
-            tabPage1.Controls.Add(setupServerSettingsControl);
-            tabPage1.Location = new System.Drawing.Point(4, 22);
-            tabPage1.Name = "tabPage1";
-            tabPage1.Padding = new Padding(3);
-            tabPage1.Size = new System.Drawing.Size(412, 207);
-            tabPage1.TabIndex = 0;
-            tabPage1.Text = "Server Settings";
-            tabPage1.UseVisualStyleBackColor = true;
+            tabServerSettings.Controls.Add(btnTestServerSettings);
+            tabServerSettings.Controls.Add(setupServerSettingsControl);
+            tabServerSettings.Location = new System.Drawing.Point(4, 22);
+            tabServerSettings.Name = "tabServerSettings";
+            tabServerSettings.Padding = new Padding(3);
+            tabServerSettings.Size = new System.Drawing.Size(412, 207);
+            tabServerSettings.TabIndex = 0;
+            tabServerSettings.Text = "Server Settings";
+            tabServerSettings.UseVisualStyleBackColor = true;
             // 
             // btnTestServerSettings
             // 
@@ -199,16 +199,16 @@ namespace SolroZo.Outlook.UI.Forms
             setupServerSettingsControl.Size = new System.Drawing.Size(397, 118);
             setupServerSettingsControl.TabIndex = 0;
             // 
-            // tabPage2
+            // tabShareSettings
             // 
-            tabPage2.Controls.Add(setupShareSettingsControl);
-            tabPage2.Location = new System.Drawing.Point(4, 22);
-            tabPage2.Name = "tabPage2";
-            tabPage2.Padding = new Padding(3);
-            tabPage2.Size = new System.Drawing.Size(412, 207);
-            tabPage2.TabIndex = 1;
-            tabPage2.Text = "Default Share Settings";
-            tabPage2.UseVisualStyleBackColor = true;
+            tabShareSettings.Controls.Add(setupShareSettingsControl);
+            tabShareSettings.Location = new System.Drawing.Point(4, 22);
+            tabShareSettings.Name = "tabShareSettings";
+            tabShareSettings.Padding = new Padding(3);
+            tabShareSettings.Size = new System.Drawing.Size(412, 207);
+            tabShareSettings.TabIndex = 1;
+            tabShareSettings.Text = "Default Share Settings";
+            tabShareSettings.UseVisualStyleBackColor = true;
             // 
             // setupShareSettingsControl
             // 
@@ -345,28 +345,28 @@ namespace SolroZo.Outlook.UI.Forms
             lblAttpol.TabIndex = 0;
             lblAttpol.Text = "Choose how you would like the {0} Outlook add-in to handle your attachments:";
             // 
-            // tabPage3
+            // tabAbout
             // 
-            tabPage3.Controls.Add(label1);
-            tabPage3.Controls.Add(_labelProductVersion);
-            tabPage3.Controls.Add(_aboutPictureBox);
-            tabPage3.Controls.Add(_labelProductName);
-            tabPage3.Location = new System.Drawing.Point(4, 22);
-            tabPage3.Name = "tabPage3";
-            tabPage3.Size = new System.Drawing.Size(412, 207);
-            tabPage3.TabIndex = 2;
-            tabPage3.Text = "About";
-            tabPage3.UseVisualStyleBackColor = true;
+            tabAbout.Controls.Add(lblVersionCaption);
+            tabAbout.Controls.Add(_labelProductVersion);
+            tabAbout.Controls.Add(_aboutPictureBox);
+            tabAbout.Controls.Add(_labelProductName);
+            tabAbout.Location = new System.Drawing.Point(4, 22);
+            tabAbout.Name = "tabAbout";
+            tabAbout.Size = new System.Drawing.Size(412, 207);
+            tabAbout.TabIndex = 2;
+            tabAbout.Text = "About";
+            tabAbout.UseVisualStyleBackColor = true;
             // 
-            // label1
+            // lblVersionCaption
             // 
-            label1.AutoSize = true;
-            label1.Location = new System.Drawing.Point(101, 75);
-            label1.Name = "label1";
-            label1.Padding = new Padding(0, 0, 0, 5);
-            label1.Size = new System.Drawing.Size(45, 18);
-            label1.TabIndex = 40;
-            label1.Text = "Version:";
+            lblVersionCaption.AutoSize = true;
+            lblVersionCaption.Location = new System.Drawing.Point(101, 75);
+            lblVersionCaption.Name = "lblVersionCaption";
+            lblVersionCaption.Padding = new Padding(0, 0, 0, 5);
+            lblVersionCaption.Size = new System.Drawing.Size(45, 18);
+            lblVersionCaption.TabIndex = 40;
+            lblVersionCaption.Text = "Version:";
             // 
             // _labelProductVersion
             // 
@@ -419,15 +419,15 @@ namespace SolroZo.Outlook.UI.Forms
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterParent;
             tabControl.ResumeLayout(false);
-            tabPage1.ResumeLayout(false);
-            tabPage2.ResumeLayout(false);
+            tabServerSettings.ResumeLayout(false);
+            tabShareSettings.ResumeLayout(false);
             tabAttachmentPolicy.ResumeLayout(false);
             tabAttachmentPolicy.PerformLayout();
             grBox.ResumeLayout(false);
             grBox.PerformLayout();
             ((ISupportInitialize)numMB).EndInit();
-            tabPage3.ResumeLayout(false);
-            tabPage3.PerformLayout();
+            tabAbout.ResumeLayout(false);
+            tabAbout.PerformLayout();
             ((ISupportInitialize)_aboutPictureBox).EndInit();
             ResumeLayout(false);
         }
@@ -473,7 +473,7 @@ namespace SolroZo.Outlook.UI.Forms
             setupShareSettingsControl.SecureShareByDefChanged += (sender) => childControl_Changed();
 
             // Set the title and button images
-            Icon = new System.Drawing.Icon(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), $"../res/program-icon.ico"), 48, 48);
+            Icon = new System.Drawing.Icon(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "../res/program-icon.ico"), 48, 48);
             _aboutPictureBox.Image = new System.Drawing.Bitmap(Icon.Size.Width, Icon.Size.Height);
             using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(_aboutPictureBox.Image))
             {
@@ -501,7 +501,7 @@ namespace SolroZo.Outlook.UI.Forms
             rbAutomatic.Text = $@"Automatic - use {brandingName} for attachments over:";
             rbAlways.Text = $@"Always - use {brandingName} for attachments";
             rbAdvanced.Text = $@"Advanced - use {brandingName} only when I choose";
-            cbUseDefaultUploadFolder.Text = $@"Use default folder: ""{"Shared Items"}""";
+            cbUseDefaultUploadFolder.Text = @"Use default folder: ""Shared Items""";
         }
 
         // Update UI to display the right information
@@ -629,7 +629,7 @@ namespace SolroZo.Outlook.UI.Forms
                 else
                 {
                     if (!messageShown)
-                        MessageBox.Show(P.SettingsForm_ServiceStatus_AuthenticationRequired, P.ErrorMsgCaption);
+                        MessageBox.Show(Resources.SettingsForm_ServiceStatus_AuthenticationRequired, Resources.ErrorMsgCaption);
                     // Keeps the form open. Without it, the DialogResult of OK set on the button
                     // would close the dialog after a failed login.
                     _preventClosing = true;
@@ -652,23 +652,23 @@ namespace SolroZo.Outlook.UI.Forms
 
         /// <summary>
         /// Returns true only when both child controls validate. ValidateChildren returns true on
-        /// success, so serverError and shareError are true when there is no error. A tab's message
+        /// success, so serverValid and shareValid are true when there is no error. A tab's message
         /// is left out when that tab is the one selected and the other tab is fine, because its
         /// error is already in view. In that case no box is shown at all.
         /// </summary>
         private bool ValidateAllSettings()
         {
-            var serverError = setupServerSettingsControl.ValidateChildren();
-            var shareError = setupShareSettingsControl.ValidateChildren();
+            var serverValid = setupServerSettingsControl.ValidateChildren();
+            var shareValid = setupShareSettingsControl.ValidateChildren();
 
-            if (serverError && shareError)
+            if (serverValid && shareValid)
                 return true;
             else
             {
                 var message = "";
-                if (!serverError && !(tabControl.SelectedTab == tabPage1 && shareError))
+                if (!serverValid && !(tabControl.SelectedTab == tabServerSettings && shareValid))
                     message = "Please correct error in \"Server Settings\" tab.\n";
-                if (!shareError && !(tabControl.SelectedTab == tabPage2 && serverError))
+                if (!shareValid && !(tabControl.SelectedTab == tabShareSettings && serverValid))
                     message += "Please correct error in \"Default Share Settings\" tab.";
                 if (!string.IsNullOrEmpty(message))
                     MessageBox.Show(message, "Failed to save settings");
@@ -692,7 +692,7 @@ namespace SolroZo.Outlook.UI.Forms
         private void UpdateSetupWizardFlag()
         {
             //If ShowSetupWizard is on, then we want to check if user accepted settings. If they accept we want to set our registry parameter off
-            if (_registry.GetValue("ShowSetupWizard", 0.ToString()) != 0.ToString())
+            if (_registry.GetValue("ShowSetupWizard", "0") != "0")
             {
                 _outlookService.TestConnectionAsync(
                         setupServerSettingsControl.Host,
@@ -709,7 +709,7 @@ namespace SolroZo.Outlook.UI.Forms
             // written, which any thread may do.
             if (ServiceStatus.Success == serviceReply.Status)
             {
-                _registry.SetValue("ShowSetupWizard", 0.ToString());
+                _registry.SetValue("ShowSetupWizard", "0");
             }
         }
 
@@ -754,10 +754,10 @@ namespace SolroZo.Outlook.UI.Forms
             {
                 // When the user clicks "Save" button, an external app can potentially modify the registry and login with different user credentials.
                 // In other words, credential entered/modified in "Settings" form might not actually be used for login.
-                var credsToHandle = new LoginCredentialsInfo(_registry, null, null, null);
+                var cachedCredentials = new LoginCredentialsInfo(_registry, null, null, null);
                 // Compares the entered values with those cached in the registry. If they differ,
                 // the old session is dropped so a token for other credentials is never kept.
-                var doLogout = !credsToHandle.Equals(enteredCredentials);
+                var doLogout = !cachedCredentials.Equals(enteredCredentials);
                 
                 _logger.DebugFormat("Cached and entered login credentials {0}match", doLogout ? "do not " : "");
                 if (doLogout)
@@ -766,11 +766,10 @@ namespace SolroZo.Outlook.UI.Forms
                     return true;
             }
 
-            // Within two minutes of a NeedsAuthentication reply for the same credentials, only the
+            // Within two minutes of an AuthenticationCodeRequired reply for the same credentials, only the
             // code dialog is shown, with no new login request. This avoids asking the server to
             // send another code.
-            var reuseExisting2FactorAuthenticationCode = ReuseExisting2FactorAuthenticationCode(enteredCredentials);
-            if (reuseExisting2FactorAuthenticationCode)
+            if (ReuseExisting2FactorAuthenticationCode(enteredCredentials))
             {
                 _logger.Debug(() => "Reusing existing 2-factor authentication code");
                 messageShown = true;
@@ -780,11 +779,11 @@ namespace SolroZo.Outlook.UI.Forms
             // When a username/password is entered (either here in this form or in the login dialog), if those match
             // the values in the registry, we want to use them without requesting a new token. Otherwise, we will
             // request a new token using the entered username/password.
-            var messageReply = _outlookService.LoginToHost(host, username, password, null);
+            var loginReply = _outlookService.LoginToHost(host, username, password, null);
 
-            if ((messageReply.Status == ServiceStatus.AuthenticationCodeRequired) || (messageReply.Status == ServiceStatus.Success))
+            if ((loginReply.Status == ServiceStatus.AuthenticationCodeRequired) || (loginReply.Status == ServiceStatus.Success))
             {
-                if (messageReply.Status == ServiceStatus.AuthenticationCodeRequired)
+                if (loginReply.Status == ServiceStatus.AuthenticationCodeRequired)
                 {
                     // Arms reuse for the next attempt. If the code dialog is cancelled, a second
                     // OK within the timer window goes straight back to the dialog.
@@ -797,7 +796,7 @@ namespace SolroZo.Outlook.UI.Forms
                     return true;
             }
 
-            // Failure, InsufficientCredentials and any other status fall through to false.
+            // Failure, AuthenticationRequired and any other status fall through to false.
             return false;
         }
 
@@ -820,7 +819,7 @@ namespace SolroZo.Outlook.UI.Forms
             catch (Exception e)
             {
                 _logger.Error(() => "Failed setting general settings", e);
-                MessageBox.Show(e.Message, P.ErrorMsgCaption);
+                MessageBox.Show(e.Message, Resources.ErrorMsgCaption);
             }
         }
 
@@ -833,7 +832,7 @@ namespace SolroZo.Outlook.UI.Forms
             catch (Exception e)
             {
                 _logger.Error(() => "Failed setting general settings", e);
-                MessageBox.Show(e.Message, P.ErrorMsgCaption);
+                MessageBox.Show(e.Message, Resources.ErrorMsgCaption);
             }
         }
 
@@ -867,7 +866,7 @@ namespace SolroZo.Outlook.UI.Forms
             {
                 Cursor = Cursors.WaitCursor; //loading
                 // Validates only the server tab. The wait cursor is reset in the callback.
-                // NeedsAuthentication counts as success here because the credentials themselves
+                // AuthenticationCodeRequired counts as success here because the credentials themselves
                 // were accepted.
                 _outlookService.TestConnectionAsync(
                     setupServerSettingsControl.Host,
@@ -894,10 +893,10 @@ namespace SolroZo.Outlook.UI.Forms
                     MessageBox.Show("Connected successfully");
                     break;
                 case ServiceStatus.Failure:
-                    MessageBox.Show(P.SettingsForm_ServiceStatus_Failure, P.ErrorMsgCaption);
+                    MessageBox.Show(Resources.SettingsForm_ServiceStatus_Failure, Resources.ErrorMsgCaption);
                     break;
                 case ServiceStatus.AuthenticationRequired:
-                    MessageBox.Show(P.SettingsForm_ServiceStatus_AuthenticationRequired, P.ErrorMsgCaption);
+                    MessageBox.Show(Resources.SettingsForm_ServiceStatus_AuthenticationRequired, Resources.ErrorMsgCaption);
                     break;
                 default:
                     break;

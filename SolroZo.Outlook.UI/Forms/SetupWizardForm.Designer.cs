@@ -17,12 +17,12 @@ namespace SolroZo.Outlook.UI.Forms
         private Button btnBackTab4;
         private Button btnFinish;
         private Label lblAllSet;
-        private Label label4;
+        private Label lblChooseShareSettings;
         private Label lblWelcome;
         private Label lblForOutlook;
         private Label lblProductName;
         private PictureBox pbAppIcon;
-        private Panel panel2;
+        private Panel pnlWelcome;
         private Wizard tabControl;
         private ErrorProvider errorProvider;
         private SetupShareSettingsUserControl setupShareSettingsControl;
@@ -68,7 +68,7 @@ namespace SolroZo.Outlook.UI.Forms
             tabControl = new Wizard();
             tabPage1 = new TabPage();
             setupServerSettingsControl = new SetupServerSettingsUserControl();
-            panel2 = new Panel();
+            pnlWelcome = new Panel();
             lblProductName = new Label();
             pbAppIcon = new PictureBox();
             lblWelcome = new Label();
@@ -83,7 +83,7 @@ namespace SolroZo.Outlook.UI.Forms
             lblAuthCodePageLegend = new Label();
             btnAuthCodePageNext = new Button();
             tabPage2 = new TabPage();
-            label4 = new Label();
+            lblChooseShareSettings = new Label();
             btnBackTab2 = new Button();
             btnNextTab2 = new Button();
             setupShareSettingsControl = new SetupShareSettingsUserControl();
@@ -109,7 +109,7 @@ namespace SolroZo.Outlook.UI.Forms
             ((ISupportInitialize)errorProvider).BeginInit();
             tabControl.SuspendLayout();
             tabPage1.SuspendLayout();
-            panel2.SuspendLayout();
+            pnlWelcome.SuspendLayout();
             ((ISupportInitialize)pbAppIcon).BeginInit();
             tabPageAuthCode.SuspendLayout();
             tabPage2.SuspendLayout();
@@ -136,12 +136,12 @@ namespace SolroZo.Outlook.UI.Forms
             tabControl.SelectedIndex = 0;
             tabControl.Size = new Size(400, 290);
             tabControl.TabIndex = 0;
-            tabControl.SelectedIndexChanged += tabControl_TabIndexChanged;
+            tabControl.SelectedIndexChanged += tabControl_SelectedIndexChanged;
             // 
             // tabPage1
             // 
             tabPage1.Controls.Add(setupServerSettingsControl);
-            tabPage1.Controls.Add(panel2);
+            tabPage1.Controls.Add(pnlWelcome);
             tabPage1.Controls.Add(btnNextTab1);
             tabPage1.Location = new Point(4, 22);
             tabPage1.Name = "tabPage1";
@@ -159,17 +159,17 @@ namespace SolroZo.Outlook.UI.Forms
             setupServerSettingsControl.Size = new Size(326, 85);
             setupServerSettingsControl.TabIndex = 30;
             // 
-            // panel2
+            // pnlWelcome
             // 
-            panel2.AutoSize = true;
-            panel2.Controls.Add(lblProductName);
-            panel2.Controls.Add(pbAppIcon);
-            panel2.Controls.Add(lblWelcome);
-            panel2.Controls.Add(lblForOutlook);
-            panel2.Location = new Point(39, 6);
-            panel2.Name = "panel2";
-            panel2.Size = new Size(309, 100);
-            panel2.TabIndex = 29;
+            pnlWelcome.AutoSize = true;
+            pnlWelcome.Controls.Add(lblProductName);
+            pnlWelcome.Controls.Add(pbAppIcon);
+            pnlWelcome.Controls.Add(lblWelcome);
+            pnlWelcome.Controls.Add(lblForOutlook);
+            pnlWelcome.Location = new Point(39, 6);
+            pnlWelcome.Name = "pnlWelcome";
+            pnlWelcome.Size = new Size(309, 100);
+            pnlWelcome.TabIndex = 29;
             // 
             // lblProductName
             // 
@@ -311,7 +311,7 @@ namespace SolroZo.Outlook.UI.Forms
             // 
             // tabPage2
             // 
-            tabPage2.Controls.Add(label4);
+            tabPage2.Controls.Add(lblChooseShareSettings);
             tabPage2.Controls.Add(btnBackTab2);
             tabPage2.Controls.Add(btnNextTab2);
             tabPage2.Controls.Add(setupShareSettingsControl);
@@ -323,15 +323,15 @@ namespace SolroZo.Outlook.UI.Forms
             tabPage2.Text = "tabPage2";
             tabPage2.UseVisualStyleBackColor = true;
             // 
-            // label4
+            // lblChooseShareSettings
             // 
-            label4.AutoSize = true;
-            label4.Font = new Font("Microsoft Sans Serif", 12f, FontStyle.Regular, GraphicsUnit.Point, 204);
-            label4.Location = new Point(67, 17);
-            label4.Name = "label4";
-            label4.Size = new Size(259, 20);
-            label4.TabIndex = 25;
-            label4.Text = "Choose your default share settings:";
+            lblChooseShareSettings.AutoSize = true;
+            lblChooseShareSettings.Font = new Font("Microsoft Sans Serif", 12f, FontStyle.Regular, GraphicsUnit.Point, 204);
+            lblChooseShareSettings.Location = new Point(67, 17);
+            lblChooseShareSettings.Name = "lblChooseShareSettings";
+            lblChooseShareSettings.Size = new Size(259, 20);
+            lblChooseShareSettings.TabIndex = 25;
+            lblChooseShareSettings.Text = "Choose your default share settings:";
             // 
             // btnBackTab2
             // 
@@ -400,7 +400,7 @@ namespace SolroZo.Outlook.UI.Forms
             btnBackTab3.TabIndex = 40;
             btnBackTab3.Text = "Back";
             btnBackTab3.UseVisualStyleBackColor = true;
-            btnBackTab3.Click += btnBackTab3_Click_1;
+            btnBackTab3.Click += btnBackTab3_Click;
             // 
             // btnNextTab3
             // 
@@ -559,7 +559,7 @@ namespace SolroZo.Outlook.UI.Forms
             btnBackTab4.TabIndex = 3;
             btnBackTab4.Text = "Back";
             btnBackTab4.UseVisualStyleBackColor = true;
-            btnBackTab4.Click += btnBackTab3_Click;
+            btnBackTab4.Click += btnBackTab4_Click;
             // 
             // btnFinish
             // 
@@ -587,8 +587,8 @@ namespace SolroZo.Outlook.UI.Forms
             tabControl.ResumeLayout(false);
             tabPage1.ResumeLayout(false);
             tabPage1.PerformLayout();
-            panel2.ResumeLayout(false);
-            panel2.PerformLayout();
+            pnlWelcome.ResumeLayout(false);
+            pnlWelcome.PerformLayout();
             ((ISupportInitialize)pbAppIcon).EndInit();
             tabPageAuthCode.ResumeLayout(false);
             tabPageAuthCode.PerformLayout();

@@ -45,9 +45,9 @@ namespace SolroZo.Outlook.UI.Forms
             InitializeComponent();
             InitializeComponentTitles();
 
-            // Centres panel2 horizontally once its size is known. With a 400 px client width and a
+            // Centres pnlWelcome horizontally once its size is known. With a 400 px client width and a
             // 309 px panel, X = 200 - 154 = 46, using integer division.
-            panel2.Location = new Point(ClientSize.Width/2 - panel2.Size.Width/2, panel2.Location.Y);
+            pnlWelcome.Location = new Point(ClientSize.Width/2 - pnlWelcome.Size.Width/2, pnlWelcome.Location.Y);
             // Right-aligns "for Outlook" with the end of the product name. This must run after
             // InitializeComponentTitles, because the auto-sized product label only takes its final
             // width once the branding name is set.
@@ -83,15 +83,15 @@ namespace SolroZo.Outlook.UI.Forms
         /// </summary>
         public void Show(IntPtr parentWindowHandle)
         {
-            var hwnd = new NativeWindow();
-            hwnd.AssignHandle(parentWindowHandle);
+            var owner = new NativeWindow();
+            owner.AssignHandle(parentWindowHandle);
             try
             {
-                Show(hwnd);
+                Show(owner);
             }
             finally
             {
-                hwnd.ReleaseHandle();
+                owner.ReleaseHandle();
             }
         }
 
@@ -161,7 +161,7 @@ namespace SolroZo.Outlook.UI.Forms
                     // the login runs, and GoToTheNextTab restores it.
                     Cursor = Cursors.WaitCursor;
                     // The login reply is always posted to the UI thread through BeginInvoke.
-                    _outlookService.LoginToHostAsync(setupServerSettingsControl.Host, setupServerSettingsControl.Username, setupServerSettingsControl.Password, rep => BeginInvoke(new LoginCallbackDelegate(GoToTheNextTab), rep));
+                    _outlookService.LoginToHostAsync(setupServerSettingsControl.Host, setupServerSettingsControl.Username, setupServerSettingsControl.Password, loginReply => BeginInvoke(new LoginCallbackDelegate(GoToTheNextTab), loginReply));
                     break;
                 case ServiceStatus.Failure:
                     MessageBox.Show(Resources.SettingsForm_ServiceStatus_Failure, Resources.ErrorMsgCaption);
@@ -220,10 +220,9 @@ namespace SolroZo.Outlook.UI.Forms
         }
 
         /// <summary>
-        /// This handler is wired to btnBackTab4 on the finish page and returns to the
-        /// attachment-policy page.
+        /// Returns from the finish page to the attachment-policy page.
         /// </summary>
-        private void btnBackTab3_Click(object sender, System.EventArgs eventArgs)
+        private void btnBackTab4_Click(object sender, System.EventArgs eventArgs)
         {
             tabControl.SelectedTab = tabPage3;
         }
@@ -241,11 +240,11 @@ namespace SolroZo.Outlook.UI.Forms
             _attachmentPolicyManager.UseDefaultUploadFolder = GetUseDefaultUploadFolderValue();
             _attachmentPolicyManager.UploadFolder = _uploadFolder;
             _attachmentPolicyManager.UploadRootId = _uploadRootId;
-            _registry.SetValue("ShowSetupWizard", 0.ToString(), false);
+            _registry.SetValue("ShowSetupWizard", "0", false);
             Close();
         }
 
-        private void tabControl_TabIndexChanged(object sender, System.EventArgs args)
+        private void tabControl_SelectedIndexChanged(object sender, System.EventArgs args)
         {
             switch (tabControl.SelectedIndex)
             {
@@ -340,7 +339,7 @@ namespace SolroZo.Outlook.UI.Forms
             tabControl.SelectedTab = tabPage4;
         }
 
-        private void btnBackTab3_Click_1(object sender, System.EventArgs args)
+        private void btnBackTab3_Click(object sender, System.EventArgs args)
         {
             tabControl.SelectedTab = tabPage2;
         }

@@ -9,7 +9,7 @@ namespace SolroZo.Outlook.UI.Utils
 		{
 			Font font = control.Font;
 			// The size is 11 scaled by 72/dpiX, for example 11*72/96 = 8.25 at 96 DPI.
-			control.Font = new Font(font.Name, 11*(float)72/dpiX, font.Style, font.Unit, font.GdiCharSet, font.GdiVerticalFont);
+			control.Font = new Font(font.Name, 11*72f/dpiX, font.Style, font.Unit, font.GdiCharSet, font.GdiVerticalFont);
 		}
 
 		/// <summary>
@@ -23,11 +23,11 @@ namespace SolroZo.Outlook.UI.Utils
 				// same control.
 				if (control is ContainerControl && control != containerControl)
 				{
-					ContainerControl contCtrl = control as ContainerControl;
+					ContainerControl childContainer = control as ContainerControl;
 					using (Graphics graphics = containerControl.CreateGraphics())
-						UpdateFont(contCtrl, graphics.DpiX);
+						UpdateFont(childContainer, graphics.DpiX);
 
-					UpdateContainers(contCtrl);
+					UpdateContainers(childContainer);
 				}
 			}
 		}
