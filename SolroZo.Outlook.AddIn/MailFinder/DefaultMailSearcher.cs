@@ -31,7 +31,7 @@ namespace SolroZo.Outlook.AddIn.MailFinder
 
         public IMailItemAction SearchInFolders(IEnumerable<string> folderNames)
         {
-            var finder = new ByFolderNameMailitemFinder(_comApplication, _logger, _settings, folderNames);
+            var finder = new ByFolderNameMailItemFinder(_comApplication, _logger, _settings, folderNames);
             return new DefaultMailItemAction(finder);
         }
 

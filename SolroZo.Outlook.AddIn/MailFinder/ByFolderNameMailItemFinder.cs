@@ -7,7 +7,7 @@ using SolroZo.Common.ApplicationSettings;
 namespace SolroZo.Outlook.AddIn.MailFinder
 {
     using Outlook = Microsoft.Office.Interop.Outlook;
-    public class ByFolderNameMailitemFinder : ByFolderCriteriaMailItemFinder
+    public class ByFolderNameMailItemFinder : ByFolderCriteriaMailItemFinder
     {
         /// <summary>
         /// Case-insensitive exact match against any allowed name. An empty list matches no folder.
@@ -19,7 +19,7 @@ namespace SolroZo.Outlook.AddIn.MailFinder
                 allowedName => allowedName.Equals(folder.Name, StringComparison.InvariantCultureIgnoreCase));
         }
 
-        public ByFolderNameMailitemFinder(Outlook.Application comApplication, ILogger logger, IApplicationSettings settings, IEnumerable<string> folderNames)
+        public ByFolderNameMailItemFinder(Outlook.Application comApplication, ILogger logger, IApplicationSettings settings, IEnumerable<string> folderNames)
             : base(comApplication, logger, settings, CreateFolderNameMatchPredicate(folderNames))
         {
         }
