@@ -158,7 +158,7 @@ namespace SolroZo.Outlook.AddIn
 		{
 			using (new MethodLogger(_logger, "Connecter.ShowSetupWizard()"))
 			{
-				if (this._registry.GetValue("ShowSetupWizard", 0.ToString(), false) == 0.ToString())
+				if (this._registry.GetValue("ShowSetupWizard", "0", false) == "0")
 				{
 					return;
 				}

@@ -487,16 +487,16 @@ namespace SolroZo.Outlook.AddIn
 						COMReleaser.TryToReleaseComObject(ref comRecipients, this._logger);
 					}
 
-					Recipients comTmp = comCopy.Recipients;
+					Recipients comCopyRecipients = comCopy.Recipients;
 					try
 					{
 						// The added addresses are plain strings until they are resolved against
 						// the address book.
-						comTmp.ResolveAll();
+						comCopyRecipients.ResolveAll();
 					}
 					finally
 					{
-						COMReleaser.TryToReleaseComObject(ref comTmp, this._logger);
+						COMReleaser.TryToReleaseComObject(ref comCopyRecipients, this._logger);
 					}
 
 					Attachments comAttachments = comItem.Attachments;
@@ -630,9 +630,9 @@ namespace SolroZo.Outlook.AddIn
 				Attachments comAttachments = comCopy.Attachments;
 				try
 				{
-					Microsoft.Office.Interop.Outlook.Attachment comTmp = comAttachments.Add(path,
+					Microsoft.Office.Interop.Outlook.Attachment comNewAttachment = comAttachments.Add(path,
 						OlAttachmentType.olByValue, System.Type.Missing, fileName);
-					COMReleaser.TryToReleaseComObject(ref comTmp, this._logger);
+					COMReleaser.TryToReleaseComObject(ref comNewAttachment, this._logger);
 				}
 				finally
 				{
@@ -650,7 +650,7 @@ namespace SolroZo.Outlook.AddIn
 		{
 			using (new MethodLogger(_logger, "Connecter.FindDeleteDummyItems()"))
 			{
-				var stepDataInfo = new MailItemInfo {MailItemId = itemId, MailSubject = subject};
+				var dummyItemInfo = new MailItemInfo {MailItemId = itemId, MailSubject = subject};
 
 				// A null application means Outlook has already disconnected, and SessionStores
 				// cannot be built without it.
@@ -672,9 +672,9 @@ namespace SolroZo.Outlook.AddIn
 				}
 
 				this._logger.DebugFormat("{0}: Resolve cleaner interface", "FindDeleteDummyItems()");
-				var deviceCleaner = this._injector.Resolve<IDummyItemCleaner>();
+				var dummyItemCleaner = this._injector.Resolve<IDummyItemCleaner>();
 				this._logger.DebugFormat("{0}: Perform deletion", "FindDeleteDummyItems()");
-				deviceCleaner.CleanupDummyItems(stepDataInfo.MailItemId, stepDataInfo.MailSubject);
+				dummyItemCleaner.CleanupDummyItems(dummyItemInfo.MailItemId, dummyItemInfo.MailSubject);
 				this._logger.DebugFormat("{0}: Complete", "FindDeleteDummyItems()");
 			}
 		}
@@ -762,8 +762,8 @@ namespace SolroZo.Outlook.AddIn
 									}
 
 									subFolders = folder.Folders;
-									var fCount = subFolders.Count;
-									for (int subFolderIndex = 1; subFolderIndex <= fCount; subFolderIndex++)
+									var subFolderCount = subFolders.Count;
+									for (int subFolderIndex = 1; subFolderIndex <= subFolderCount; subFolderIndex++)
 									{
 										var subFolder = subFolders[subFolderIndex];
 										try
@@ -1026,15 +1026,15 @@ namespace SolroZo.Outlook.AddIn
 				 var outputPath = Path.Combine(directory.FullName, outputFilename);
 				 comAttachment.SaveAsFile(outputPath);
 
-				 object obj = null;
+				 object comParent = null;
 				 try
 				 {
 					// the MailItem may have been earlier resolved for the new inline response behavior of Outlook 2016
 					// in that case respect the earlier resolved and not needed to attach it after refresh/update steps
 					 if (comItem == null)
 					 {
-						 obj = comAttachment.Parent;
-						 comItem = obj as MailItem;
+						 comParent = comAttachment.Parent;
+						 comItem = comParent as MailItem;
 					 }
 
 					 if ( comItem != null )
@@ -1049,7 +1049,7 @@ namespace SolroZo.Outlook.AddIn
 				 {
 					 // Only the Parent object obtained here is released. A mail item passed in by
 					 // the caller stays owned by the caller.
-					 COMReleaser.TryToReleaseComObject(ref obj, this._logger);
+					 COMReleaser.TryToReleaseComObject(ref comParent, this._logger);
 				 }
 			 }
 		}
@@ -1314,17 +1314,17 @@ namespace SolroZo.Outlook.AddIn
 							
 							 if (comInspector != null)
 							 {
-								 object unk = comInspector.CurrentItem;
+								 object comCurrentItem = comInspector.CurrentItem;
 								 try
 								 {
-									 comItem = unk as MailItem;
+									 comItem = comCurrentItem as MailItem;
 								 }
 								 finally
 								 {
 									 // Release only if comItem was not assigned yet, otherwise it will be released later
 									 if (comItem == null)
 									 {
-										 COMReleaser.TryToReleaseComObject(ref unk, this._logger);
+										 COMReleaser.TryToReleaseComObject(ref comCurrentItem, this._logger);
 									 }
 								 }
 							 }
@@ -1791,11 +1791,11 @@ namespace SolroZo.Outlook.AddIn
       </tab>
     </tabs>";
 
-			var appVersion = this.GetMajorOutlookVersion();
+			var majorOutlookVersion = this.GetMajorOutlookVersion();
 
 			// Outlook 2013 and later (major version 15 and up) edit replies inline in the
 			// Explorer, so the attach button is also added to the compose tools tab there.
-			if (appVersion >= 15) //Only need contextual tab available in 2013 and beyond to attach at inline response
+			if (majorOutlookVersion >= 15) //Only need contextual tab available in 2013 and beyond to attach at inline response
 			{
 				ribbonDef_Explorer += @"
     <contextualTabs>

@@ -30,8 +30,7 @@ namespace SolroZo.Outlook.AddIn.MailFinder
             try
             {
                 comFolder = comNs.GetDefaultFolder(_folderType);
-                var folder = comFolder as Outlook.Folder;
-                DeepFolderFind(folder, condition, onFound);
+                DeepFolderFind(comFolder as Outlook.Folder, condition, onFound);
             }
             finally
             {

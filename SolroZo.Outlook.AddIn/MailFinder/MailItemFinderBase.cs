@@ -26,7 +26,7 @@ namespace SolroZo.Outlook.AddIn.MailFinder
             return comFolder != null && DeepFolderFind(comFolder, condition, onFound, comFolder.Name);
         }
 
-        private bool DeepFolderFind(Outlook.Folder comFolder, Predicate<Outlook.MailItem> condition, Action<Outlook.MailItem, ILogger> onFound, String parent)
+        private bool DeepFolderFind(Outlook.Folder comFolder, Predicate<Outlook.MailItem> condition, Action<Outlook.MailItem, ILogger> onFound, String parentPath)
         {
             // A folder that is not an Outlook.Folder arrives here as null from the 'as' cast and
             // is skipped.
@@ -37,7 +37,7 @@ namespace SolroZo.Outlook.AddIn.MailFinder
 
             try
             {
-                string path = parent + " -> " + comFolder.Name;
+                string path = parentPath + " -> " + comFolder.Name;
 
                 // Items of this folder are scanned before any subfolder, so a match here stops the
                 // descent.
@@ -83,7 +83,7 @@ namespace SolroZo.Outlook.AddIn.MailFinder
             // It's important to start at the end, so that most recent e-mails are scanned first
             for (uint iItem = cItems; iItem >= start; iItem--)
             {
-                Boolean forbidRelease = true;
+                Boolean doRelease = true;
 
                 object item = comItems[iItem];
                 try
@@ -93,14 +93,14 @@ namespace SolroZo.Outlook.AddIn.MailFinder
 
                     if (condition(mailItem))
                     {
-                        forbidRelease = false;
+                        doRelease = false;
                         onFound(mailItem, _logger);
                         return true;
                     }
                 }
                 finally
                 {
-                    if (forbidRelease)
+                    if (doRelease)
                     {
                         COMReleaser.TryToReleaseComObject(ref item, _logger);
                     }

@@ -27,14 +27,11 @@ namespace SolroZo.Outlook.AddIn.Utils
         {
             _logger.DebugFormat("{0}: Begin", "CleanupDummyItems()");
 
-            var deletedItems = Outlook.OlDefaultFolders.olFolderDeletedItems;
-            var draftItems = Outlook.OlDefaultFolders.olFolderDrafts;
-
             _logger.DebugFormat("{0}: Scanning drafts folder for mail with subject '{1}' and id {2}", "CleanupDummyItems()", subject, itemId);
-            DeleteItemInFolder(itemId, subject, draftItems);
+            DeleteItemInFolder(itemId, subject, Outlook.OlDefaultFolders.olFolderDrafts);
             
             _logger.DebugFormat("{0}: Scanning deleted items folder for mail with subject '{1}' and id {2}", "CleanupDummyItems()", subject, itemId);
-            DeleteItemInFolder(itemId, subject, deletedItems);
+            DeleteItemInFolder(itemId, subject, Outlook.OlDefaultFolders.olFolderDeletedItems);
 
             _logger.DebugFormat("{0}: Complete", "CleanupDummyItems()");
         }
@@ -53,7 +50,7 @@ namespace SolroZo.Outlook.AddIn.Utils
             var itemFound = false;
             // Search stops at the first match within a store, but every allowed store is still
             // searched.
-            _mailSearcher.SearchInFolders(folderNames).WhenMailMatches(condition, (foundDummyItem, comLogger) =>
+            _mailSearcher.SearchInFolders(folderNames).WhenMailMatches(condition, (foundDummyItem, logger) =>
             {
                 _logger.DebugFormat("{0}: Deleting dummy mail item with subject '{1}'", "DeleteItemInFolder()", subject);
                 itemFound = true;
